@@ -1,0 +1,43 @@
+using System;
+using System.CommandLine.DragonFruit;
+
+namespace ElvaLor.PACS.Tools.FixUp.CheckDicomTag
+{
+    class Program
+    {
+        /// <summary>
+        /// DragonFruit exposes each parameter as a command-line option, such as --db or
+        /// --delete-mode, and uses the default value when an option is omitted.
+        /// </summary>
+        static void Main(
+                            string db=".",
+                            TimeSpan startTime = new TimeSpan(),
+                            TimeSpan stopTime = new TimeSpan(),
+                            bool deleteMode = false,
+                            bool checkStudyDateTime = false,
+                            string uid = null,
+                            bool verify = false
+        )
+        {
+            // Any exception is printed here rather than propagated, so because Main returns void
+            // the process exits with code 0 even on failure.
+            try
+            {
+                new CheckDicomTags(db)
+                {
+                    mStartTime = startTime,
+                    mStopTime = stopTime,
+                    mDeleteInconsistentStudies = deleteMode,
+                    mCheckStudyDateTime = checkStudyDateTime,
+                    mStudyInstanceUID = uid,
+                    mVerifyAllFiles = verify
+                }.run();
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine("Error during execution of tool. Exception was:");
+                Console.WriteLine(exception.ToString());
+            }
+        }
+    }
+}

@@ -186,7 +186,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                             var solveableList = inconsistencies.Where(inconsistency =>
                             {
                                 var solutions = inconsistency.Solutions;
-                                return solutions.Where(solution => solution.Type == ExecutableType.Preserve).Any();
+                                return solutions.Where(solution => solution.Type == ExecutableType.AutoPreserve).Any();
                             }).ToList();
 
                             Console.WriteLine(
@@ -200,7 +200,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                                 // When an inconsistency offers several Preserve solutions, only
                                 // the first one is executed.
                                 inconsistencyToSolve.Solutions
-                                    .Where(solution => solution.Type == ExecutableType.Preserve).First().Execute();
+                                    .Where(solution => solution.Type == ExecutableType.AutoPreserve).First().Execute();
                             }
                             else
                             {
@@ -272,7 +272,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                     // first remaining batch is not empty.
                     var inconsistencies = checkResults.Select(batch => (batch.Item1,
                             batch.Item3.Where(inconsistency =>
-                                inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.Preserve).Any())
+                                inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.AutoPreserve).Any())
                             .ToList())).Where(batch => batch.Item2.Count > 0)
                         .ToList();
 
@@ -294,7 +294,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         {
                             Console.WriteLine($"--> {inconsistency}");
 
-                            inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.Preserve).First().Execute();
+                            inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.AutoPreserve).First().Execute();
                         });
                     }
                     else
@@ -361,7 +361,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         // and empty groups are removed.
                         var inconsistencies = checkResults.Select(batch => (batch.Item1,
                                 batch.Item3.Where(inconsistency =>
-                                    inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.Delete).Any())
+                                    inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.AutoDelete).Any())
                                 .ToList())).Where(batch => batch.Item2.Count > 0)
                             .ToList();
 
@@ -384,7 +384,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                             {
                                 Console.WriteLine($"--> {inconsistency}");
 
-                                inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.Delete).First().Execute();
+                                inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.AutoDelete).First().Execute();
                             });
                         }
                         else
@@ -441,7 +441,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                     var solveableList = inconsistencies.Where(inconsistency =>
                     {
                         var solutions = inconsistency.Solutions;
-                        return solutions.Where(solution => solution.Type == ExecutableType.Delete).Any();
+                        return solutions.Where(solution => solution.Type == ExecutableType.AutoDelete).Any();
                     }).ToList();
 
                     Console.WriteLine($"{solveableList.Count()} of {inconsistencies.Count} inconsistencies are solveable in this mode.");
@@ -452,7 +452,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         Console.WriteLine($"--> {inconsistencyToSolve}");
 
                         inconsistencyToSolve.Solutions
-                            .Where(solution => solution.Type == ExecutableType.Delete).First().Execute();
+                            .Where(solution => solution.Type == ExecutableType.AutoDelete).First().Execute();
                     }
                     else
                     {

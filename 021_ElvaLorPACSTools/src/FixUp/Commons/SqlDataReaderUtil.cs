@@ -4,7 +4,7 @@ using System.Data;
 
 namespace ElvaLor.PACS.Tools.FixUp.Commons
 {
-    public class SqlDataReaderUtil
+    public static class SqlDataReaderUtil
     {
         /// <summary>
         /// Helper method to retrieve either a 32 or 64 bit values as a 64 bit value from a data reader
@@ -12,7 +12,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Commons
         /// <param name="reader">SQL data reader with a returned resultset</param>
         /// <param name="column">column within the data set</param>
         /// <returns>int64 containing the value from column</returns>
-        public static long GetInt64or32(SqlDataReader reader, int column)
+        public static long GetInt64or32(this SqlDataReader reader, int column)
         {
             return Convert.ToInt64(reader[column]);
         }

@@ -8,7 +8,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FixAuditTrails
     /// Field layout of one event type and version, parsed from its ContentFormat. When mRepetitions
     /// is above zero, the trailing repeat count has already been stripped from mContent.
     /// </summary>
-    struct EventDescription
+    partial struct EventDescription
     {
         public int mEventID;
         public string mName;
@@ -45,14 +45,6 @@ namespace ElvaLor.PACS.Tools.FixUp.FixAuditTrails
 
             // An empty string and the literal "<None>" both count as a field with no content.
             return mContent[index] == "" || mContent[index] == "<None>";
-        }
-
-        public bool isField(string name, int index)
-        {
-            if (index < 0 || index >= mContent.Count)
-                return false;
-
-            return mContent[index] == name;
         }
 
         public int getFieldIndex(string name)

@@ -1,0 +1,27 @@
+using System;
+
+namespace ElvaLor.PACS.Tools.FixUp.CheckCloud
+{
+    class Program
+    {
+        /// <summary>
+        /// Checks one accession number's files in the cloud, or works through a Validation queue table.
+        /// </summary>
+        static void Main(string db = ".", string accessionNumber = null, string table = null)
+        {
+            try
+            {
+                CheckCloud cc = new CheckCloud(db);
+                if (accessionNumber != null)
+                    cc.CheckAccessionNumber(accessionNumber);
+                else
+                    cc.CheckTable(table);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error during execution of tool. Exception was:");
+                Console.WriteLine(e.ToString());
+            }
+        }
+    }
+}

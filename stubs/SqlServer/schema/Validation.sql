@@ -1,0 +1,1 @@
+-- Stand-in for the PACS host's Validation database (see README): empty; the tools create their own tables.

@@ -949,6 +949,35 @@ namespace System.Data.SqlClient
             return result;
         }
 
+        /// <summary>Ends of "alias.column" select items: SQL Server lets ORDER BY name them by column.</summary>
+        static HashSet<int> SelectColumnAliases(List<Tok> t, int from, int to)
+        {
+            var result = new HashSet<int>();
+            for (int s = from; s < to; s++)
+            {
+                if (!t[s].Is("SELECT")) continue;
+                int depth = 0, start = s + 1;
+                if (start < to && t[start].Is("DISTINCT")) start++;
+                if (start < to && t[start].Is("TOP")) start = t[start + 1].Kind == TokKind.LParen ? Match(t, start + 1) + 1 : start + 2;
+                for (int k = start; k <= to; k++)
+                {
+                    bool end = k == to || (depth == 0 && (t[k].Kind == TokKind.RParen || (t[k].Kind == TokKind.Word && (t[k].Is("FROM") || t[k].Is("INTO") || t[k].Is("WHERE") || t[k].Is("UNION") || t[k].Is("ORDER") || t[k].Is("GROUP")))));
+                    if (end || (depth == 0 && t[k].Kind == TokKind.Comma))
+                    {
+                        int n = k - start;
+                        if ((n == 3 || n == 5) && Enumerable.Range(start, n).All(j => (j - start) % 2 == 1 ? t[j].Kind == TokKind.Dot : t[j].Kind == TokKind.Word || t[j].Kind == TokKind.Quoted))
+                            result.Add(k - 1);
+                        start = k + 1;
+                        if (end) break;
+                        continue;
+                    }
+                    if (t[k].Kind == TokKind.LParen) depth++;
+                    if (t[k].Kind == TokKind.RParen) depth--;
+                }
+            }
+            return result;
+        }
+
         static string Quote(string s) => "'" + s.Replace("'", "''") + "'";
 
         string Translate(List<Tok> t) => Translate(t, 0, t.Count);
@@ -958,6 +987,7 @@ namespace System.Data.SqlClient
         {
             var sb = new StringBuilder();
             var concat = ConcatPluses(t, from, to);
+            var aliases = SelectColumnAliases(t, from, to);
             var limits = new Stack<(int depth, string limit)>();
             int depth = 0;
             for (int i = from; i < to; i++)
@@ -1074,6 +1104,7 @@ namespace System.Data.SqlClient
                                 sb.Append(string.Join(".", parts.Select(p => p == "*" ? p : x.Kind == TokKind.Quoted || after > i + 1 ? "\"" + p + "\"" : p)));
                             }
                             i = after - 1;
+                            if (aliases.Contains(i)) sb.Append(" as \"" + t[i].Text + "\"");
                             break;
                         }
                 }
@@ -1121,17 +1152,22 @@ namespace System.Data.SqlClient
                 if (sets.Length > 0) sets.Append(", ");
                 sets.Append("\"" + item[eq - 1].Text + "\" = " + Translate(item, eq + 1, item.Count));
             }
-            string rest = "", cond = null;
-            if (k < end)
+            // the joins become a plain FROM list; their ON conditions move to WHERE
+            var fromItems = new List<string>();
+            var conds = new List<string>();
+            while (k < end)
             {
-                // first join: its ON condition moves to WHERE
-                while (k < end && (t[k].Is("INNER") || t[k].Is("JOIN"))) k++;
+                while (k < end && (t[k].Is("INNER") || t[k].Is("JOIN") || t[k].Is("CROSS"))) k++;
                 int on = FindTop(t, k, "ON");
-                int nextJoin = FindTop(t, on, "JOIN", "INNER", "LEFT");
+                int nextJoin = FindTop(t, k, "JOIN", "INNER", "CROSS");
                 if (nextJoin < 0 || nextJoin > end) nextJoin = end;
-                rest = " from " + Translate(t, k, on) + " " + Translate(t, nextJoin, end);
-                cond = Translate(t, on + 1, nextJoin);
+                if (on < 0 || on > nextJoin) on = nextJoin;
+                fromItems.Add(Translate(t, k, on));
+                if (on < nextJoin) conds.Add("(" + Translate(t, on + 1, nextJoin) + ")");
+                k = nextJoin;
             }
+            string rest = fromItems.Count > 0 ? " from " + string.Join(", ", fromItems) : "";
+            string cond = conds.Count > 0 ? string.Join(" and ", conds) : null;
             string where = whereIdx < 0 ? null : Translate(t, whereIdx + 1, t.Count);
             string w = cond != null && where != null ? "(" + cond + ") and (" + where + ")" : cond ?? where;
             return "update " + table + " as " + (tableAlias ?? alias) + " set " + sets + rest + (w != null ? " where " + w : "");

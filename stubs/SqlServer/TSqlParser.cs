@@ -282,7 +282,7 @@ namespace System.Data.SqlClient
                     if (stopAtComma && x.Kind == TokKind.Comma) break;
                     if (x.Is("CASE")) caseDepth++;
                     else if (x.Is("END") && caseDepth > 0) caseDepth--;
-                    else if (x.Kind == TokKind.Word && StmtStart.Contains(x.Text)) break;
+                    else if (caseDepth == 0 && x.Kind == TokKind.Word && StmtStart.Contains(x.Text)) break;
                 }
                 if (x.Kind == TokKind.LParen) depth++;
                 if (x.Kind == TokKind.RParen) depth--;
@@ -307,7 +307,7 @@ namespace System.Data.SqlClient
                     if (x.Kind == TokKind.Semi) break;
                     if (x.Is("CASE")) caseDepth++;
                     else if (x.Is("END") && caseDepth > 0) caseDepth--;
-                    else if (x.Kind == TokKind.Word && StmtStart.Contains(x.Text))
+                    else if (caseDepth == 0 && x.Kind == TokKind.Word && StmtStart.Contains(x.Text))
                     {
                         string prev = list[list.Count - 1].U;
                         bool go = false;

@@ -28,7 +28,8 @@ create table Job (JobID int identity(1,1) not null primary key, Persistent int, 
     LastModified datetime, DeadLine datetime, Status char(1), UserId int, XML nvarchar(max))
 create table PrefetchJob (JobID int, PatientName nvarchar(256), PatientID varchar(64), PatientBirthDate varchar(8),
     PatientSex varchar(16), StudyKey int, RetriesLeft int, NextRetry datetime, AppointmentDate datetime)
-create table ObjectManipJob (JobID int, SOPInstanceKey bigint, RetriesLeft int, NextRetry datetime)
+create table ObjectManipJob (JobID int, SOPInstanceKey bigint, RetriesLeft int, NextRetry datetime, QAKey int)
+create table VolumeManipJob (JobID int, VolumeKey int, RetriesLeft int, NextRetry datetime, QAKey int)
 create table ImageDeleteJob (DeleteJobKey int identity(1,1) not null primary key, Path nvarchar(512), Type int,
     RetriesLeft int, RemoveAfter datetime, Insertion datetime)
 create table DicomWebConfig (Domain nvarchar(64), Name nvarchar(64), Value nvarchar(1024))
@@ -62,3 +63,5 @@ begin
     return case when @s is null or ltrim(rtrim(@s)) = '' then 0
         else len(ltrim(rtrim(@s))) - len(replace(ltrim(rtrim(@s)), ' ', '')) + 1 end
 end
+GO
+insert into DicomWebConfig (Domain, Name, Value) values ('StorageManager', 'UseIssuerOfPatientID', '0')

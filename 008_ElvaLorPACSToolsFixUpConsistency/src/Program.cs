@@ -6,6 +6,7 @@ using System.Linq;
 using ElvaLor.PACS.Tools.FixUp.Commons;
 using ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency;
 using ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks;
+using ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions;
 using ElvaLor.PACS.Tools.MeetingsAndLabels.Database;
 using ElvaLor.PACS.Tools.MeetingsAndLabels.Model;
 
@@ -106,7 +107,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                     // still processed.
                     foreach (var serverInfo in configuration.DatabaseServers)
                     {
-                        Console.WriteLine($"Performing auto preserve on: {serverInfo}");
+                        Console.WriteLine($"Performing auto preserve on: {serverInfo.Server}");
 
                         using var connection = ReadHelper.ConnectDB(serverInfo);
                         var users = ReadHelper.ReadUser(connection);
@@ -294,7 +295,9 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         {
                             Console.WriteLine($"--> {inconsistency}");
 
-                            inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.AutoPreserve).First().Execute();
+                            // Duplicates are merged: a merge comes before the other Preserve solutions.
+                            inconsistency.Solutions.Where(solution => solution.Type == ExecutableType.AutoPreserve)
+                                .OrderBy(solution => solution is MergeTags || solution is MergeMeetings ? 0 : 1).First().Execute();
                         });
                     }
                     else

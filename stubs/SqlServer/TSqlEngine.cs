@@ -404,6 +404,11 @@ namespace System.Data.SqlClient
             mAfterCreate = null;
             if (kind == "DELETE") sql = TranslateDelete(t);
             else if (kind == "UPDATE" && FindTop(t, 1, "FROM") >= 0) sql = TranslateUpdateFrom(t);
+            else if (kind == "UPDATE")
+            {
+                int setIdx = FindTop(t, 1, "SET"), whereIdx = FindTop(t, setIdx, "WHERE");
+                sql = Translate(t, 0, setIdx) + " set " + SetList(t, setIdx + 1, whereIdx < 0 ? t.Count : whereIdx) + (whereIdx < 0 ? "" : " " + Translate(t, whereIdx, t.Count));
+            }
             else if (kind == "INSERT" && FindTop(t, 1, "OUTPUT") >= 0) sql = TranslateInsertOutput(t, out into);
             else if (kind == "INSERT")
             {
@@ -1145,13 +1150,7 @@ namespace System.Data.SqlClient
             string tableAlias = null;
             if (k < end && t[k].Is("AS")) k++;
             if (k < end && (t[k].Kind == TokKind.Word || t[k].Kind == TokKind.Quoted) && !t[k].Is("JOIN") && !t[k].Is("INNER") && !t[k].Is("LEFT")) tableAlias = t[k++].Text;
-            var sets = new StringBuilder();
-            foreach (var item in SplitTop(t, setIdx + 1, fromIdx))
-            {
-                int eq = item.FindIndex(z => z.IsOp("="));
-                if (sets.Length > 0) sets.Append(", ");
-                sets.Append("\"" + item[eq - 1].Text + "\" = " + Translate(item, eq + 1, item.Count));
-            }
+            string sets = SetList(t, setIdx + 1, fromIdx);
             // the joins become a plain FROM list; their ON conditions move to WHERE
             var fromItems = new List<string>();
             var conds = new List<string>();
@@ -1173,6 +1172,19 @@ namespace System.Data.SqlClient
             return "update " + table + " as " + (tableAlias ?? alias) + " set " + sets + rest + (w != null ? " where " + w : "");
         }
 
+        /// <summary>a.b.col = expr, ...: SQLite takes the column name alone.</summary>
+        string SetList(List<Tok> t, int from, int to)
+        {
+            var sets = new StringBuilder();
+            foreach (var item in SplitTop(t, from, to))
+            {
+                int eq = item.FindIndex(z => z.IsOp("="));
+                if (sets.Length > 0) sets.Append(", ");
+                sets.Append("\"" + item[eq - 1].Text + "\" = " + Translate(item, eq + 1, item.Count));
+            }
+            return sets.ToString();
+        }
+
         string TranslateInsertOutput(List<Tok> t, out string into)
         {
             int outIdx = FindTop(t, 1, "OUTPUT");
@@ -1185,14 +1197,16 @@ namespace System.Data.SqlClient
                 into = Translate(t, intoIdx + 1, end);
                 colsEnd = intoIdx;
             }
-            var cols = SplitTop(t, outIdx + 1, colsEnd).Select(c => c[c.Count - 1].Text == "*" ? "*" : "\"" + c[c.Count - 1].Text + "\"");
             var head = t.GetRange(0, outIdx);
+            if (t[outIdx + 1].Kind == TokKind.LParen && Match(t, outIdx + 1) == colsEnd - 1) { outIdx++; colsEnd--; }
+            var cols = SplitTop(t, outIdx + 1, colsEnd).Select(c => c[c.Count - 1].Text == "*" ? "*" : "\"" + c[c.Count - 1].Text + "\"");
             return TranslateInsertHead(head) + " " + Translate(t, end, t.Count) + " returning " + string.Join(", ", cols);
         }
 
         /// <summary>insert into T (a.b.col, ...): column names without qualifiers.</summary>
         string TranslateInsertHead(List<Tok> head)
         {
+            if (!head[1].Is("INTO")) head = new List<Tok> { head[0], new Tok { Kind = TokKind.Word, Text = "into" } }.Concat(head.Skip(1)).ToList();
             int open = head.FindIndex(z => z.Kind == TokKind.LParen);
             if (open < 0) return Translate(head);
             var cols = SplitTop(head, open + 1, Match(head, open)).Select(c => "\"" + c[c.Count - 1].Text + "\"");

@@ -33,6 +33,16 @@ create table VolumeManipJob (JobID int, VolumeKey int, RetriesLeft int, NextRetr
 create table ImageDeleteJob (DeleteJobKey int identity(1,1) not null primary key, Path nvarchar(512), Type int,
     RetriesLeft int, RemoveAfter datetime, Insertion datetime)
 create table DicomWebConfig (Domain nvarchar(64), Name nvarchar(64), Value nvarchar(1024))
+create table UserEntries (UserID int identity(1,1) not null primary key, Login varchar(64))
+create table Department (DepartmentID int identity(1,1) not null primary key, Department nvarchar(64))
+create table Meeting (MeetingKey int identity(1,1) not null primary key, BaseTagName nvarchar(256), BaseTagUserID int,
+    StartDate datetime, Duration int, Recurrence nvarchar(256), RecurrenceEndDate datetime, Color int,
+    MeetingGUID uniqueidentifier, Timestamp datetime default (getdate()))
+create table Tag (TagKey int identity(1,1) not null primary key, TagName nvarchar(256), UserID int, MeetingKey int,
+    TagGUID uniqueidentifier, Timestamp datetime default (getdate()))
+create table TagAssignment (StudyKey int, TagKey int, Creator int, CreationDate datetime)
+create table TagOffline (StudyInstanceUID varchar(64), TagKey int, Creator int, CreationDate datetime)
+create table UserShare (KeyType char(1), [Key] int, Type char(1), ID int)
 GO
 create procedure ar_addRoutingObjectEx_Rule1 @SOPInstanceKey bigint, @FilePath varchar(256), @DelayMinutesDefault int,
     @NumberOfRetries int, @SeriesKey int, @SourceAET varchar(64), @DeleteJobKey int

@@ -41,6 +41,9 @@ namespace ElvaLor.PACS.Tools.Tests
             psi.ArgumentList.Add(Path.Combine(dir, "bin", config, "net10.0", name + ".dll"));
             foreach (var a in args) psi.ArgumentList.Add(a);
             psi.Environment["PACS_SQL_DATA"] = Dir;
+            psi.Environment["WINFS_UNC_ROOT"] = Path.Combine(Dir, "unc");
+            psi.Environment["LD_LIBRARY_PATH"] = Path.Combine(Root, "stubs", "Windows", "bin");
+            psi.Environment["LD_PRELOAD"] = Path.Combine(Root, "stubs", "Windows", "bin", "libwinfs.so");
             using (var p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();

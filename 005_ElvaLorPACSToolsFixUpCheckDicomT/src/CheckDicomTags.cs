@@ -91,7 +91,7 @@ where StudyInstanceUID=@StudyInstanceUID", mDB);
                 {
                     try
                     {
-                        dwTagRW.Open(dicomFile.FilePath, quickRead: true);
+                        dwTagRW.Open(dicomFile.FilePath, readUpToPixelDataOnly: true);
                         String filePatientName = dwTagRW.GetFirstTagValue(0x0010, 0x0010);
                         String filePatientID = dwTagRW.GetFirstTagValue(0x0010, 0x0020);
                         String fileStudyInstanceUID = dwTagRW.GetFirstTagValue(0x0020, 0x000D);
@@ -334,7 +334,7 @@ order by C.StudyKey desc", mDB);
                 {
                     mMergeTagRW = new DWTagRW();
                 }
-                mMergeTagRW.Open(fileName, quickRead: true);
+                mMergeTagRW.Open(fileName, readUpToPixelDataOnly: true);
                 // Tag read failures are swallowed so the file is still closed. The empty-value
                 // check below then turns them into a false return.
                 try
@@ -554,7 +554,7 @@ order by C.StudyKey desc", mDB);
             }
             // A full read is done only when every file is being verified. An Open failure is
             // thrown so the caller records the file as CORRUPT.
-            if (!mMergeTagRW.Open(fileName, quickRead: !mVerifyAllFiles))
+            if (!mMergeTagRW.Open(fileName, readUpToPixelDataOnly: !mVerifyAllFiles))
             {
                 throw new System.ApplicationException("DWTagRW.Open() failed");
             }
@@ -605,7 +605,7 @@ order by C.StudyKey desc", mDB);
 			wsStorePre7112.dtoDeleteEntitiesRequest request = new wsStorePre7112.dtoDeleteEntitiesRequest();
 			request.EntityKeys = new int[1];
 			request.EntityKeys[0] = 0;
-			request.Type = wsStorePre7112.enEntityType.stStudy;
+			request.Type = wsStorePre7112.enEntityType.Study;
 			int Checked = 0;
 			int Failed = 0;
 			for (; ; )
@@ -650,7 +650,7 @@ where Status = 'BAD' order by StudyKey desc", mDB);
 			wsStore.dtoDeleteEntitiesRequest request = new wsStore.dtoDeleteEntitiesRequest();
 			request.EntityKeys = new long[1];
 			request.EntityKeys[0] = 0;
-			request.Type = wsStore.enEntityType.stStudy;
+			request.Type = wsStore.enEntityType.Study;
 			int Checked = 0;
 			int Failed = 0;
 			for (; ; )

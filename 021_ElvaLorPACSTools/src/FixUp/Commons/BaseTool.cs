@@ -15,11 +15,11 @@ namespace ElvaLor.PACS.Tools.FixUp.Commons {
     {
         protected SqlConnection mDB;
         /// <summary>
-        /// Column order is fixed: GetDicomFiles reads by ordinal 0 to 7, and
+        /// Column order is fixed: GetDicomFiles reads by ordinal 0 to 8, and
         /// GetFirstDicomFileForSeriesKey strips the leading "select " (7 characters), so the text
         /// must keep starting with it.
         /// </summary>
-        protected const string mFileQueryText = "select I.FileSizeKB,\r\n'\\\\' + V.HostName + '\\' + V.ShareName, I.FilePath, I.SOPInstanceUID as FileName,\r\nI.Suffix, I.SOPInstanceKey, I.SeriesKey, I.DataSource from Study S\r\njoin Series R on S.StudyKey = R.StudyKey\r\njoin Image I on R.SeriesKey = I.SeriesKey\r\njoin StorageVolumes V on I.VolumeID = V.VolumeID ";
+        protected const string mFileQueryText = "select I.FileSizeKB,\r\n'\\\\' + V.HostName + '\\' + V.ShareName, I.FilePath, I.SOPInstanceUID as FileName,\r\nI.Suffix, I.SOPInstanceKey, I.SeriesKey, I.DataSource, I.ArchiveLocator from Study S\r\njoin Series R on S.StudyKey = R.StudyKey\r\njoin Image I on R.SeriesKey = I.SeriesKey\r\njoin StorageVolumes V on I.VolumeID = V.VolumeID ";
         public TimeSpan mStartTime = new TimeSpan(0, 0, 0);
         public TimeSpan mStopTime = new TimeSpan(0, 0, 0);
         private TextWriter mLog = Console.Out;
@@ -134,9 +134,9 @@ namespace ElvaLor.PACS.Tools.FixUp.Commons {
                     }
                     else
                     {
-                        // Column 0 may be int or bigint depending on whether the schema has been
-                        // widened to 64-bit.
-                        file.ArchiveLocator = SqlDataReaderUtil.GetInt64or32(reader, 0);
+                        // The locator (column 8) may be int or bigint depending on whether the
+                        // schema has been widened to 64-bit.
+                        file.ArchiveLocator = SqlDataReaderUtil.GetInt64or32(reader, 8);
                         file.FilePath = null;
                         file.FileSizeKB = 0;
                     }

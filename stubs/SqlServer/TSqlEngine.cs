@@ -1002,7 +1002,7 @@ namespace System.Data.SqlClient
                 switch (x.Kind)
                 {
                     case TokKind.String: sb.Append(Quote(x.Text)); break;
-                    case TokKind.Hex: sb.Append("X'" + (x.Text.Length % 2 == 1 ? "0" : "") + x.Text + "'"); break;
+                    case TokKind.Hex: sb.Append(x.Text.Length > 0 && x.Text.Length <= 15 ? "0x" + x.Text : "X'" + (x.Text.Length % 2 == 1 ? "0" : "") + x.Text + "'"); break;
                     case TokKind.Number: sb.Append(x.Text); break;
                     case TokKind.Comma: sb.Append(", "); continue;
                     case TokKind.Semi: break;

@@ -3,11 +3,11 @@
 create table Patient (PatientKey int identity(1,1) not null primary key, PatientName nvarchar(256), PatientID varchar(64),
     IssuerOfPatientID varchar(64), PatientBirthDate datetime, PatientSex varchar(16), Insertion datetime default (getdate()))
 create table Study (StudyKey int identity(1,1) not null primary key, PatientKey int, StudyInstanceUID varchar(64),
-    AccessionNumber varchar(64), StudyDate int, StudyTime datetime, StudyDescription nvarchar(64), InstitutionName nvarchar(64),
+    AccessionNumber varchar(64), StudyDate int, StudyTime datetime, StudyDescription nvarchar(64), InstitutionName nvarchar(64), ReferringPhysiciansName nvarchar(64),
     ImageCount int default (0), Flags int not null default (0), MigrationState int default (0))
 create table Series (SeriesKey int identity(1,1) not null primary key, StudyKey int, SeriesInstanceUID varchar(64),
     Modality varchar(16), SeriesNumber int, SeriesTime int, TotalImageCount int default (0))
-create table Image (SOPInstanceKey bigint identity(1,1) not null primary key, SeriesKey int, StudyKey int,
+create table Image (SOPInstanceKey bigint identity(1,1) not null primary key, SeriesKey int, StudyKey int, PatientKey int,
     SOPInstanceUID varchar(64), ImageNumber int, FilePath varchar(256), Suffix varchar(16), FileSizeKB int, VolumeID int,
     ArchiveLocator bigint, DataSource varchar(64), QAKey int, MigrationState int default (0), RoutingState int default (0))
 create table StorageVolumes (VolumeID int identity(1,1) not null primary key, HostName varchar(64), ShareName varchar(256),

@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using MilaRen.DicomWeb.cmpDWTagRW;
+using Xunit;
+
+namespace ElvaLor.PACS.Tools.Tests
+{
+    /// <summary>013 FixCorruptArchive on BadImages and ArchiveOrphaned rows in Validation.</summary>
+    public class FixCorruptArchiveTests : IDisposable
+    {
+        readonly ToolRunner t = new ToolRunner();
+        public void Dispose() => t.Dispose();
+
+        string Raid => Path.Combine(t.Dir, "unc", "arch", "raid1");
+
+        void Archive()
+        {
+            t.ExecOn(".", "DicomWebArchive", "insert into JBRaidDir (RaidUNCPath) values ('\\\\\\\\arch\\\\raid1')");
+            t.ExecOn(".", "Validation", "create table BadImages (ArchiveLocator bigint, Status varchar(16))");
+            t.ExecOn(".", "Validation", "create table ArchiveOrphaned (RaidDirID int, FileName varchar(256))");
+        }
+
+        /// <summary>An archived image whose archive file holds the database's values.</summary>
+        long ArchivedImage(string sop, long storedSize)
+        {
+            t.ExecOn(".", "DicomWebArchive", "insert into JBFileMappings (RaidDirID, FileName, FileSizeInByte, Checksum) values (1, @p0, @p1, 0)", sop + ".dcm", storedSize);
+            long locator = Convert.ToInt64(t.ScalarOn(".", "DicomWebArchive", "select max(FileMappingID) from JBFileMappings"));
+            t.Exec("insert into Patient (PatientName, PatientID, PatientBirthDate, PatientSex) values ('Doe^Jane', 'P1', '1965-03-02', 'F')");
+            t.Exec("insert into Study (PatientKey, StudyInstanceUID, AccessionNumber, StudyDescription, ReferringPhysiciansName) values ((select max(PatientKey) from Patient), '1.2.3', 'A1', 'Chest', 'Dr^Who')");
+            t.Exec("insert into Series (StudyKey, SeriesInstanceUID) values ((select max(StudyKey) from Study), '1.2.3.1')");
+            t.Exec("insert into Image (SeriesKey, StudyKey, PatientKey, SOPInstanceUID, ArchiveLocator) values ((select max(SeriesKey) from Series), (select max(StudyKey) from Study), (select max(PatientKey) from Patient), @p0, @p1)", sop, locator);
+            string file = Path.Combine(Raid, sop + ".dcm");
+            DicomFiles.Write(file, "Doe^Jane", "P1", "1.2.3", sop);
+            var rw = new DWTagRW();
+            rw.Open(file);
+            rw.SetFirstTagValue(0x0008, 0x0050, "A1");
+            rw.SetFirstTagValue(0x0008, 0x1030, "Chest");
+            rw.SetFirstTagValue(0x0008, 0x0090, "Dr^Who");
+            rw.SetFirstTagValue(0x0010, 0x0030, "19650302");
+            rw.SetFirstTagValue(0x0010, 0x0040, "F");
+            rw.Close(true);
+            return locator;
+        }
+
+        static uint Crc32(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in data)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            return ~crc;
+        }
+
+        [Fact]
+        public void FixChecksumUpdatesSizeAndCrcOfMatchingFiles()
+        {
+            Archive();
+            long locator = ArchivedImage("1.2.3.1.1", 1);
+            t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (@p0, 'WRONG SIZE')", locator);
+
+            t.Run("013", "--fix-checksum", "--dryrun");
+            Assert.Equal(1L, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
+            Assert.Equal(DBNull.Value, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));
+
+            t.Run("013", "--fix-checksum");
+
+            byte[] content = File.ReadAllBytes(Path.Combine(Raid, "1.2.3.1.1.dcm"));
+            Assert.Equal((long)content.Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
+            Assert.Equal((long)Crc32(content), t.ScalarOn(".", "DicomWebArchive", "select Checksum from JBFileMappings"));
+            Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));
+            Assert.Equal(1, t.ScalarOn(".", "Validation", "select FileCheck from BadImages"));
+            Assert.Equal(2, t.ScalarOn(".", "Validation", "select OnlineCheck from BadImages"));
+        }
+
+        [Fact]
+        public void DeleteOrphansDeletesTheFiles()
+        {
+            Archive();
+            Directory.CreateDirectory(Raid);
+            File.WriteAllText(Path.Combine(Raid, "orphan.dcm"), "x");
+            t.ExecOn(".", "Validation", "insert into ArchiveOrphaned (RaidDirID, FileName) values (1, 'orphan.dcm'), (1, 'gone.dcm')");
+
+            t.Run("013", "--delete-orphans");
+
+            Assert.False(File.Exists(Path.Combine(Raid, "orphan.dcm")));
+            Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from ArchiveOrphaned where FileName = 'orphan.dcm'"));
+            Assert.Equal(2, t.ScalarOn(".", "Validation", "select Fixed from ArchiveOrphaned where FileName = 'gone.dcm'"));
+        }
+
+        [Fact]
+        public void RemoveDeletedDropsTheMappingAndDeleteMissingTheImage()
+        {
+            Archive();
+            long deleted = ArchivedImage("1.2.3.1.2", 10);
+            long missing = ArchivedImage("1.2.3.1.3", 10);
+            t.Exec("delete from Image where ArchiveLocator = @p0", deleted);
+            t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (@p0, 'DELETED'), (@p1, 'MISSING')", deleted, missing);
+
+            t.Run("013", "--remove-deleted", "--delete-missing");
+
+            Assert.Equal(0, Convert.ToInt32(t.ScalarOn(".", "DicomWebArchive", "select count(*) from JBFileMappings")));
+            Assert.Equal(0, t.Count("select count(*) from Image"));
+            Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from BadImages where Status = 'DELETED'"));
+            Assert.Equal(2, t.ScalarOn(".", "Validation", "select Fixed from BadImages where Status = 'MISSING'"));
+        }
+    }
+}

@@ -1239,10 +1239,15 @@ namespace System.Data.SqlClient
                 }
                 else if (id > 0)
                 {
-                    // a bigint identity keeps its type; a trigger numbers it from the rowid
-                    outItems.Add("\"" + item[0].Text + "\" " + item[1].Text);
-                    mAfterCreate = "create trigger " + Schema(db) + ".\"identity_" + table + "\" after insert on \"" + table + "\" when new.\"" + item[0].Text
-                        + "\" is null begin update \"" + table + "\" set \"" + item[0].Text + "\" = new.rowid where rowid = new.rowid; end";
+                    // a bigint identity keeps its type; a trigger numbers it from a counter that, like
+                    // SQL Server's, never hands out a number twice
+                    string col = "\"" + item[0].Text + "\"";
+                    outItems.Add(col + " " + item[1].Text);
+                    mAfterCreate = "create table if not exists " + Schema(db) + ".__identity (tbl text primary key, last integer); "
+                        + "insert or replace into " + Schema(db) + ".__identity values ('" + table + "', 0); "
+                        + "create trigger " + Schema(db) + ".\"identity_" + table + "\" after insert on \"" + table + "\" when new." + col + " is null begin "
+                        + "update __identity set last = max(last, coalesce((select max(" + col + ") from \"" + table + "\"), 0)) + 1 where tbl = '" + table + "'; "
+                        + "update \"" + table + "\" set " + col + " = (select last from __identity where tbl = '" + table + "') where rowid = new.rowid; end";
                 }
             }
             foreach (var item in items)

@@ -42,6 +42,7 @@ namespace ElvaLor.PACS.Tools.Tests
             foreach (var a in args) psi.ArgumentList.Add(a);
             psi.Environment["PACS_SQL_DATA"] = Dir;
             psi.Environment["WINFS_UNC_ROOT"] = Path.Combine(Dir, "unc");
+            psi.Environment["STORAGE_EMULATOR_HOST"] = "localhost:8180";
             psi.Environment["LD_LIBRARY_PATH"] = Path.Combine(Root, "stubs", "Windows", "bin");
             psi.Environment["LD_PRELOAD"] = Path.Combine(Root, "stubs", "Windows", "bin", "libwinfs.so");
             using (var p = Process.Start(psi))

@@ -164,7 +164,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckCloud
         {
             if (mStorageClient == null)
             {
-                mStorageClient = StorageClient.Create();
+                mStorageClient = new StorageClientBuilder { EmulatorDetection = Google.Api.Gax.EmulatorDetection.EmulatorOrProduction }.Build();
             }
             int idx = path.IndexOf('/', 5);
             string bucketName = path.Substring(5, idx - 5);

@@ -216,4 +216,85 @@ app.MapGet("/status", (HttpContext ctx) =>
     return Results.Text(text.ToString());
 });
 
+// Google Cloud Storage JSON API, as Google.Cloud.Storage.V1 calls it through STORAGE_EMULATOR_HOST:
+// list objects by prefix and resumable uploads; objects are files under Cloud:Folder/<bucket>/.
+string cloud = config["Cloud:Folder"] ?? Path.Combine(Environment.GetEnvironmentVariable("PACS_SQL_DATA") ?? Path.Combine(Directory.GetCurrentDirectory(), "sqldata"), "cloud");
+var uploads = new System.Collections.Concurrent.ConcurrentDictionary<string, (string bucket, string name)>();
+Stream RequestBody(HttpContext ctx) => ctx.Request.Headers.ContentEncoding.ToString().Contains("gzip")
+    ? new System.IO.Compression.GZipStream(ctx.Request.Body, System.IO.Compression.CompressionMode.Decompress) : ctx.Request.Body;
+
+// CRC32C (Castagnoli) of the object, big-endian and base64 as the JSON API gives it
+string Crc32c(byte[] data)
+{
+    uint crc = 0xFFFFFFFF;
+    foreach (byte b in data)
+    {
+        crc ^= b;
+        for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0x82F63B78 ^ (crc >> 1) : crc >> 1;
+    }
+    crc = ~crc;
+    return Convert.ToBase64String(new[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc });
+}
+
+object ObjectJson(string bucket, string name)
+{
+    string file = Path.Combine(cloud, bucket, name);
+    byte[] data = File.ReadAllBytes(file);
+    return new Dictionary<string, object>
+    {
+        ["kind"] = "storage#object", ["id"] = bucket + "/" + name, ["name"] = name, ["bucket"] = bucket,
+        ["size"] = data.Length.ToString(), ["md5Hash"] = Convert.ToBase64String(System.Security.Cryptography.MD5.HashData(data)), ["crc32c"] = Crc32c(data),
+        ["updated"] = File.GetLastWriteTimeUtc(file).ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+    };
+}
+
+IResult ListObjects(string bucket, string prefix)
+{
+    string root = Path.Combine(cloud, bucket);
+    var names = Directory.Exists(root)
+        ? Directory.GetFiles(root, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(root, f).Replace('\\', '/'))
+            .Where(n => prefix == null || n.StartsWith(prefix)).OrderBy(n => n, StringComparer.Ordinal).ToList()
+        : new List<string>();
+    return Results.Json(new Dictionary<string, object> { ["kind"] = "storage#objects", ["items"] = names.Select(n => ObjectJson(bucket, n)).ToList() });
+}
+// the client lists under /b/ when it talks to an emulator, and under /storage/v1/b/ otherwise
+app.MapGet("/storage/v1/b/{bucket}/o", (string bucket, string prefix) => ListObjects(bucket, prefix));
+app.MapGet("/b/{bucket}/o", (string bucket, string prefix) => ListObjects(bucket, prefix));
+
+app.MapPost("/upload/storage/v1/b/{bucket}/o", async (string bucket, HttpContext ctx) =>
+{
+    string name = ctx.Request.Query["name"];
+    using (var body = new StreamReader(RequestBody(ctx)))
+    {
+        string json = await body.ReadToEndAsync();
+        if (json.Length > 0 && System.Text.Json.JsonDocument.Parse(json).RootElement.TryGetProperty("name", out var n)) name = n.GetString();
+    }
+    string id = Guid.NewGuid().ToString("N");
+    uploads[id] = (bucket, name);
+    ctx.Response.Headers.Location = $"http://{ctx.Request.Host}/upload/storage/v1/b/{bucket}/o?uploadType=resumable&upload_id={id}";
+});
+
+app.MapPut("/upload/storage/v1/b/{bucket}/o", async (string bucket, string upload_id, HttpContext ctx) =>
+{
+    if (upload_id == null || !uploads.TryGetValue(upload_id, out var target)) return Results.NotFound();
+    string file = Path.Combine(cloud, target.bucket, target.name);
+    Directory.CreateDirectory(Path.GetDirectoryName(file));
+    // Content-Range: bytes first-last/total, or bytes */total when only the status is asked
+    var range = System.Text.RegularExpressions.Regex.Match(ctx.Request.Headers.ContentRange.ToString(), @"bytes (\d+)-(\d+)/(\d+|\*)");
+    long first = range.Success ? long.Parse(range.Groups[1].Value) : 0;
+    using (var f = new FileStream(file, first == 0 ? FileMode.Create : FileMode.OpenOrCreate))
+    {
+        f.SetLength(first);
+        f.Position = first;
+        await RequestBody(ctx).CopyToAsync(f);
+    }
+    if (range.Success && range.Groups[3].Value != "*" && long.Parse(range.Groups[2].Value) + 1 < long.Parse(range.Groups[3].Value))
+    {
+        ctx.Response.Headers["Range"] = "bytes=0-" + range.Groups[2].Value;
+        return Results.StatusCode(308);
+    }
+    uploads.TryRemove(upload_id, out _);
+    return Results.Json(ObjectJson(target.bucket, target.name));
+});
+
 app.Run();

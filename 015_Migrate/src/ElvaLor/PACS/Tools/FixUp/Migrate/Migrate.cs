@@ -137,6 +137,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Migrate
                 };
                 list.Add(fe);
             }
+            dr.Close();
             // The study is marked archived before any file is copied, so a failed upload leaves it
             // marked anyway.
             if (list.Count > 0)
@@ -278,7 +279,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Migrate
 
         public void run()
         {
-            mStorageClient = StorageClient.Create(); // Google storage client
+            mStorageClient = new StorageClientBuilder { EmulatorDetection = Google.Api.Gax.EmulatorDetection.EmulatorOrProduction }.Build(); // Google storage client
             GetFolders(); // get folders from StorageVolumes[3D]
             StudyKey = GetStudyKey(SUID);
             // Exit code 1 ends the process at once, before any images or volumes are processed.

@@ -215,7 +215,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckArchive
                 }
                 else if (Restore)
                 {
-                    SqlCommand cmd = new SqlCommand("delete from Validation.dbo.BadImages where ArchiveLocator = @ArchiveLocator and Fixed is NULL", mDB);
+                    SqlCommand cmd = new SqlCommand("delete from Validation.dbo.BadImages where ArchiveLocator = @ArchiveLocator and Status <> 'DELETED' and Fixed is NULL", mDB);
                     cmd.CommandType = CommandType.Text;
                     cmd.Parameters.AddWithValue("@ArchiveLocator", entry.ArchiveLocator);
                     mNumRestored += cmd.ExecuteNonQuery();

@@ -38,6 +38,7 @@ namespace ElvaLor.PACS.Tools.Tests
                     Thread.Sleep(200);
                 }
             }
+            Dispose();
             throw new InvalidOperationException("PACS server stand-in did not start: " + Output);
         }
 

@@ -1,7 +1,7 @@
 using System;
-using ElvaLor.PACS.Tools.Fixup.CheckConfig;
+using ElvaLor.PACS.Tools.FixUp.CheckConfig;
 
-namespace ElvaLor.PACS.Tools.Fixup.CheckConfig
+namespace ElvaLor.PACS.Tools.FixUp.CheckConfig
 {
     class Program
     {

@@ -75,3 +75,4 @@ begin
 end
 GO
 insert into DicomWebConfig (Domain, Name, Value) values ('StorageManager', 'UseIssuerOfPatientID', '0')
+insert into DicomWebConfig (Domain, Name, Value) values ('RenderServer', 'Servers', 'localhost'), ('RenderServer', 'MobilePort', '6110')

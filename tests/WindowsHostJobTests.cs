@@ -74,11 +74,12 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.False(Directory.Exists(Path.Combine(VolumeRoot, "orphaned")));
         }
 
-        string StudyFolder => Path.Combine(t.Dir, "images", "Level1", "1", "2", "3", "1.2.3");
+        string StudyFolder => Path.Combine(t.Dir, "unc", "fs1", "images", "Level1", "1", "2", "3", "1.2.3");
 
-        void FillImages()
+        /// <summary>A local volume is read through its local path, another host's through \\fs1\images.</summary>
+        void FillImages(string host)
         {
-            t.Exec("insert into StorageVolumes (HostName, ShareName, LocalName, Model) values ('localhost', 'images', @p0, 'ymds')", Path.Combine(t.Dir, "images"));
+            t.Exec("insert into StorageVolumes (HostName, ShareName, LocalName, Model) values (@p0, 'images', @p1, 'ymds')", host, Path.Combine(t.Dir, "unc", "fs1", "images"));
             t.Exec("insert into Image (SeriesKey, StudyKey, SOPInstanceUID, Suffix, VolumeID) values (1, 1, '1.2.3.1', 'dcm', 1)");
             t.Exec("insert into ImageCompressionLevel (SOPInstanceKey, CompressionLevel) values (1, 1)");
             File(Path.Combine(StudyFolder, "1.2.3.1_dcm"), new byte[10]);
@@ -86,10 +87,12 @@ namespace ElvaLor.PACS.Tools.Tests
             File(Path.Combine(StudyFolder, "9.9.9_dcm"), new byte[10]);
         }
 
-        [Fact]
-        public void FindOrphansListsThenDeletesFilesNoImageOwns()
+        [Theory]
+        [InlineData("localhost")]
+        [InlineData("fs1")]
+        public void FindOrphansListsThenDeletesFilesNoImageOwns(string host)
         {
-            FillImages();
+            FillImages(host);
 
             string output = t.Run("011", "--db", ".");
             Assert.Contains("1.2.3.1_old overwritten", output);

@@ -457,7 +457,6 @@ namespace System.Data.SqlClient
             if (source.Any(x => x.Is("object_id") || x.Is("objectproperty"))) LoadObjects();
             var c = Db.CreateCommand();
             c.CommandText = sql;
-            if (Environment.GetEnvironmentVariable("PACS_SQL_TRACE") != null) Console.Error.WriteLine("SQL: " + sql);
             foreach (var x in source)
             {
                 if (x.Kind != TokKind.Var || x.Text.StartsWith("@@") || mTableVars.Contains(x.Text.Substring(1)) || c.Parameters.Contains(x.Text)) continue;

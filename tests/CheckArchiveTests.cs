@@ -12,17 +12,6 @@ namespace ElvaLor.PACS.Tools.Tests
 
         string Raid => Path.Combine(t.Dir, "unc", "arch", "raid1");
 
-        static uint Crc32(byte[] data)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in data)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            return ~crc;
-        }
-
         /// <summary>A mapped file; size and checksum stored as given, or right when null.</summary>
         long Mapped(string name, string content, long? size = null, long? crc = null, bool withImage = true)
         {
@@ -30,7 +19,7 @@ namespace ElvaLor.PACS.Tools.Tests
             string path = Path.Combine(Raid, name.Replace('\\', '/'));
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, data);
-            t.ExecOn(".", "DicomWebArchive", "insert into JBFileMappings (RaidDirID, FileName, FileSizeInByte, Checksum) values (1, @p0, @p1, @p2)", name, size ?? data.Length, crc ?? Crc32(data));
+            t.ExecOn(".", "DicomWebArchive", "insert into JBFileMappings (RaidDirID, FileName, FileSizeInByte, Checksum) values (1, @p0, @p1, @p2)", name, size ?? data.Length, crc ?? ToolRunner.Crc32(data));
             long locator = Convert.ToInt64(t.ScalarOn(".", "DicomWebArchive", "select max(FileMappingID) from JBFileMappings"));
             if (withImage) t.Exec("insert into Image (SOPInstanceUID, ArchiveLocator) values (@p0, @p1)", name, locator);
             return locator;

@@ -64,6 +64,48 @@ namespace ElvaLor.PACS.Tools.Tests
             rw.Close(false);
         }
 
+        static byte[] Implicit(ushort group, ushort element, byte[] value, bool undefined = false)
+        {
+            var b = new List<byte>();
+            b.AddRange(BitConverter.GetBytes(group));
+            b.AddRange(BitConverter.GetBytes(element));
+            b.AddRange(BitConverter.GetBytes(undefined ? 0xFFFFFFFF : (uint)value.Length));
+            b.AddRange(value);
+            return b.ToArray();
+        }
+
+        [Fact]
+        public void ReadsImplicitVrFilesWithUndefinedLengthSequences()
+        {
+            var file = new List<byte>(new byte[128]);
+            file.AddRange(System.Text.Encoding.ASCII.GetBytes("DICM"));
+            byte[] ts = System.Text.Encoding.ASCII.GetBytes("1.2.840.10008.1.2\0");
+            file.AddRange(new byte[] { 2, 0, 0x10, 0, (byte)'U', (byte)'I', (byte)ts.Length, 0 });
+            file.AddRange(ts);
+            file.AddRange(Implicit(0x0008, 0x1115, new byte[0], undefined: true));
+            file.AddRange(Implicit(0xFFFE, 0xE000, Implicit(0x0020, 0x000E, System.Text.Encoding.ASCII.GetBytes("1.2.9\0"))));
+            file.AddRange(Implicit(0xFFFE, 0xE0DD, new byte[0]));
+            file.AddRange(Implicit(0x0010, 0x0010, System.Text.Encoding.ASCII.GetBytes("Doe^Jane")));
+            file.AddRange(Implicit(0x0028, 0x0010, BitConverter.GetBytes((ushort)256)));
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "implicit.dcm");
+            File.WriteAllBytes(path, file.ToArray());
+
+            var rw = new DWTagRW();
+            rw.Open(path);
+            Assert.Equal("Doe^Jane", rw.GetFirstTagValue(0x0010, 0x0010));
+            Assert.Equal("256", rw.GetFirstTagValue(0x0028, 0x0010));
+            Assert.True(rw.OpenSequence(0x0008, 0x1115));
+            Assert.Equal("1.2.9", rw.GetFirstTagValue(0x0020, 0x000E));
+            rw.CloseSequence();
+            rw.SetFirstTagValue(0x0010, 0x0020, "P9");
+            rw.Close(true);
+            rw.Open(path);
+            Assert.Equal("P9", rw.GetFirstTagValue(0x0010, 0x0020));
+            Assert.Equal("Doe^Jane", rw.GetFirstTagValue(0x0010, 0x0010));
+            rw.Close(false);
+        }
+
         [Fact]
         public void ChangedTagsAreSavedAndReadBack()
         {

@@ -42,17 +42,6 @@ namespace ElvaLor.PACS.Tools.Tests
             return locator;
         }
 
-        static uint Crc32(byte[] data)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in data)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            return ~crc;
-        }
-
         [Fact]
         public void FixChecksumUpdatesSizeAndCrcOfMatchingFiles()
         {
@@ -68,7 +57,7 @@ namespace ElvaLor.PACS.Tools.Tests
 
             byte[] content = File.ReadAllBytes(Path.Combine(Raid, "1.2.3.1.1.dcm"));
             Assert.Equal((long)content.Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
-            Assert.Equal((long)Crc32(content), t.ScalarOn(".", "DicomWebArchive", "select Checksum from JBFileMappings"));
+            Assert.Equal((long)ToolRunner.Crc32(content), t.ScalarOn(".", "DicomWebArchive", "select Checksum from JBFileMappings"));
             Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));
             Assert.Equal(1, t.ScalarOn(".", "Validation", "select FileCheck from BadImages"));
             Assert.Equal(2, t.ScalarOn(".", "Validation", "select OnlineCheck from BadImages"));

@@ -91,6 +91,18 @@ namespace ElvaLor.PACS.Tools.Tests
 
         public int Count(string sql, params object[] values) => Convert.ToInt32(Scalar(sql, values));
 
+        /// <summary>CRC-32 of a file's bytes, as the archive's JBFileMappings.Checksum holds it.</summary>
+        public static uint Crc32(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in data)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            return ~crc;
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Dir, true); } catch (IOException) { }

@@ -67,7 +67,7 @@ namespace interop.cmpDWDicomMCLib
                 while (pos + 8 <= data.Length && BitConverter.ToUInt16(data, pos) == 0x0002)
                     meta.Add(ReadElement(data, ref pos, true, false));
                 var ts = meta.FirstOrDefault(m => m.Tag == 0x00020010);
-                if (ts != null) transferSyntax = Text(ts.Value).Trim();
+                if (ts != null) transferSyntax = Text(ts.Value).Trim('\0', ' ');
             }
             bool explicitVR = transferSyntax != ImplicitLE;
             var list = new List<DicomElement>();

@@ -29,11 +29,16 @@ namespace ElvaLor.PACS.Tools.Tests
             using (new PacsServerProcess(t))
             {
                 Assert.Contains("Found 2 studies with status 'BAD'.", t.Run("005", "--delete-mode"));
+                // a server before 7.1.1.2 gets the older request shape
+                t.Exec("insert into DicomWebConfig (Domain, Name, Value) values ('Common', 'Version', '7.1.11.0')");
+                t.ExecOn(".", "Validation", "update CheckStudy set Status = 'BAD' where StudyKey = 2");
+                t.Run("005", "--delete-mode");
             }
+            Assert.Equal("DELETED", t.ScalarOn(".", "Validation", "select Status from CheckStudy where StudyKey = 2"));
             Assert.Equal("DELETED", t.ScalarOn(".", "Validation", "select Status from CheckStudy where StudyKey = 1"));
             Assert.Equal("FAILED", t.ScalarOn(".", "Validation", "select Status from CheckStudy where StudyKey = 7"));
             Assert.Equal(0, t.Count("select count(*) from Study where StudyKey = 1") + t.Count("select count(*) from Image where StudyKey = 1"));
-            Assert.Equal(1, t.Count("select count(*) from Study where StudyKey = 2"));
+            Assert.Equal(0, t.Count("select count(*) from Study"));
         }
 
         [Fact]

@@ -130,6 +130,10 @@ namespace System.Data.SqlClient
         public void Execute(string text, SqlParameterCollection parameters)
         {
             Results = Results ?? new List<ResultSet>();
+            // variables live for one batch
+            mVars.Clear();
+            mVarTypes.Clear();
+            mTableVars.Clear();
             if (parameters != null)
                 foreach (SqlParameter prm in parameters)
                     mVars[prm.ParameterName.TrimStart('@')] = ToDb(prm.Value);

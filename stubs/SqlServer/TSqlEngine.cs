@@ -720,33 +720,22 @@ namespace System.Data.SqlClient
                     var bt = Lexer.Tokenize(body);
                     int ret = bt.FindIndex(x => x.Is("RETURN"));
                     int end = bt.FindLastIndex(x => x.Is("END"));
-                    var expr = bt.GetRange(ret + 1, end - ret - 1);
+                    var q = new List<Tok>(Lexer.Tokenize("select"));
+                    q.AddRange(bt.GetRange(ret + 1, end - ret - 1));
+                    // the body's expression runs on one in-memory connection of its own, set up once
+                    var scratch = new SqliteConnection("Data Source=:memory:");
+                    scratch.Open();
+                    var inner = new TSqlEngine { Db = scratch, ServerDir = ServerDir, MainDb = MainDb };
+                    inner.RegisterFunctions();
                     Db.CreateFunction(name, (object arg) =>
                     {
-                        var inner = new TSqlEngine { Db = Db, ServerDir = ServerDir, MainDb = MainDb, Databases = Databases };
                         inner.mVars[pn.Substring(1)] = arg;
-                        var q = new List<Tok>(Lexer.Tokenize("select"));
-                        q.AddRange(expr);
-                        using (var cmd = new SqliteConnection("Data Source=:memory:"))
-                        {
-                            cmd.Open();
-                            inner.Db = cmd;
-                            inner.RegisterBuiltins();
-                            var rs = inner.Query(inner.Translate(q), q);
-                            object v = rs.Rows[0][0];
-                            return v is int i ? (long)i : v is DBNull ? null : v;
-                        }
+                        var rs = inner.Query(inner.Translate(q), q);
+                        object v = rs.Rows[0][0];
+                        return v is int i ? (long)i : v is DBNull ? null : v;
                     }, true);
                 }
             }
-        }
-
-        void RegisterBuiltins()
-        {
-            var saved = Databases;
-            Databases = new List<string>();
-            RegisterFunctions();
-            Databases = saved;
         }
 
         // ---------------------------------------------------------------- catalog

@@ -36,12 +36,16 @@ namespace ElvaLor.PACS.Tools.Tests
             long crc = Mapped("b\\crc.dcm", "checksummed", crc: 12345);
             long missing = Mapped("b\\missing.dcm", "gone");
             File.Delete(Path.Combine(Raid, "b", "missing.dcm"));
-            long deleted = Mapped("b\\deleted.dcm", "no image", withImage: false);
+            long deleted = Mapped("b\\deleted.dcm", "no image", size: 1, withImage: false);
             File.WriteAllText(Path.Combine(Raid, "orphan.dcm"), "no mapping");
+            t.ExecOn(".", "DicomWebArchive", "insert into JBRaidDir (RaidUNCPath) values ('\\\\\\\\arch\\\\raid2')");
+            t.ExecOn(".", "DicomWebArchive", "insert into JBFileMappings (RaidDirID, FileName, FileSizeInByte, Checksum) values (2, 'c.dcm', 1, 1)");
+            t.Exec("insert into Image (SOPInstanceUID, ArchiveLocator) values ('c', 6)");
 
             string output = t.Run("002", "--db", ".", "--filesize", "--checksum");
 
-            Assert.Contains("1 missing, 1 wrong size, 1 wrong checksum, 0 corrupt, 1 orphaned files", output);
+            Assert.Contains("raid2, skipped.", output);
+            Assert.Contains("1 missing, 2 wrong size, 1 wrong checksum, 0 corrupt, 1 orphaned files", output);
             Assert.Null(t.ScalarOn(".", "Validation", "select Status from BadImages where ArchiveLocator = @p0", good));
             Assert.Equal("MISSING", Status(missing));
             Assert.Equal("WRONG SIZE", Status(size));
@@ -49,12 +53,13 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Equal("DELETED", Status(deleted));
             Assert.Equal("orphan.dcm", t.ScalarOn(".", "Validation", "select FileName from ArchiveOrphaned"));
 
-            // a second run adds nothing twice; --restart starts afresh
-            t.Run("002", "--filesize", "--checksum");
+            // --restore keeps what this run did not check; a second run adds nothing twice; --restart starts afresh
+            t.Run("002", "--restore");
             Assert.Equal(4, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from BadImages")));
             File.WriteAllText(Path.Combine(Raid, "b", "missing.dcm"), "gone");
             Assert.Contains("1 restored", t.Run("002", "--filesize", "--checksum", "--restore"));
             Assert.Null(t.ScalarOn(".", "Validation", "select Status from BadImages where ArchiveLocator = @p0", missing));
+            Assert.Equal(3, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from BadImages")));
             File.Delete(Path.Combine(Raid, "b", "missing.dcm"));
             t.Run("002", "--restart");
             Assert.Equal(2, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from BadImages")));

@@ -27,6 +27,9 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Contains("127.0.0.1:8189 does not answer.", output);
             Assert.Contains("Render servers set to: localhost", repaired);
             Assert.Equal("localhost", t.Scalar("select Value from DicomWebConfig where Domain = 'RenderServer' and Name = 'Servers'"));
+
+            Assert.Contains("No render server answers; RenderServer/Servers left as it is.", t.Run("004", "--repair-mode", "1"));
+            Assert.Equal("localhost", t.Scalar("select Value from DicomWebConfig where Domain = 'RenderServer' and Name = 'Servers'"));
         }
 
         [Fact]

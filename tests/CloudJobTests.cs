@@ -86,6 +86,7 @@ namespace ElvaLor.PACS.Tools.Tests
         public void CheckCloudWorksThroughAQueueTable()
         {
             CloudStudy();
+            Assert.Equal("Give --accession-number or --table.", t.Run("003").Trim());
             Assert.Contains("Illegal table name, must start with Validation.dbo.", t.Run("003", "--table", "DicomWebDB.dbo.Queue"));
             Assert.Contains("Created empty table Validation.dbo.CloudQueue", t.Run("003", "--table", "Validation.dbo.CloudQueue"));
             t.ExecOn(".", "Validation", "insert into CloudQueue (StudyKey) values (1), (2), (3)");

@@ -9,7 +9,7 @@ namespace ElvaLor.PACS.Tools.Tests
         readonly ToolRunner t = new ToolRunner();
         public void Dispose() => t.Dispose();
 
-        const string D = "'2024-01-01 10:00:00.000'";
+        const string D = "'20240304 08:00'";
 
         /// <summary>Valid rows plus one of each of the 18 single-site kinds of inconsistency.</summary>
         void Fill(string server)

@@ -117,6 +117,9 @@ namespace ElvaLor.PACS.Tools.Tests
             rw.SetFirstTagValue(0x0010, 0x0030, "19650302");
             rw.DeleteTags(0x0008, 0x0008, 0x0008, 0x0008);
             rw.DeletePrivateTags("ELVALOR 1", 0x0029);
+            rw.CreateTag(0x0008, 0x1115);
+            rw.SetNextTagValue(0x0008, 0x0060, "CT");
+            rw.SetFirstPrivateTagValue("ELVALOR 2", 0x0029, 0x11, "new private");
             rw.SaveAs(copy);
             rw.Close(false);
 
@@ -125,6 +128,10 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Equal("19650302", rw.GetFirstTagValue(0x0010, 0x0030));
             Assert.False(rw.GetTagInfo(0x0008, 0x0008, out _, out _));
             Assert.False(rw.GetPrivateTagInfo("ELVALOR 1", 0x0029, 0x10, out _, out _));
+            Assert.True(rw.GetTagInfo(0x0008, 0x1115, out _, out int items));
+            Assert.Equal(0, items);
+            Assert.Equal("CT", rw.GetFirstTagValue(0x0008, 0x0060));
+            Assert.Equal("new private", rw.GetFirstPrivateTagValue("ELVALOR 2", 0x0029, 0x11, out _));
             rw.Close(false);
             rw.Open(path);
             Assert.Equal("Doe^Jane", rw.GetFirstTagValue(0x0010, 0x0010));

@@ -18,6 +18,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.ExecOn(".", "DicomWebArchive", "insert into JBRaidDir (RaidUNCPath) values ('\\\\\\\\arch\\\\raid1')");
             t.ExecOn(".", "Validation", "create table BadImages (ArchiveLocator bigint, Status varchar(16))");
             t.ExecOn(".", "Validation", "create table ArchiveOrphaned (RaidDirID int, FileName varchar(256))");
+            t.Exec("insert into StorageVolumes (HostName, ShareName) values ('pacs1', 'images')");
         }
 
         /// <summary>An archived image whose archive file holds the database's values.</summary>
@@ -42,25 +43,45 @@ namespace ElvaLor.PACS.Tools.Tests
             return locator;
         }
 
+        /// <summary>The image's Level1 online copy: its archive file under the given patient name.</summary>
+        void OnlineCopy(long locator, string sop, string patientName)
+        {
+            t.Exec("update Image set VolumeID = 1, FilePath = '2024', Suffix = 'dcm' where ArchiveLocator = @p0", locator);
+            t.Exec("insert into ImageCompressionLevel (SOPInstanceKey, CompressionLevel) select SOPInstanceKey, 1 from Image where ArchiveLocator = @p0", locator);
+            string online = Path.Combine(t.Dir, "unc", "pacs1", "images", "Level1", "2024", sop + "_dcm");
+            Directory.CreateDirectory(Path.GetDirectoryName(online));
+            File.Copy(Path.Combine(Raid, sop + ".dcm"), online);
+            var rw = new DWTagRW();
+            rw.Open(online);
+            rw.SetFirstTagValue(0x0010, 0x0010, patientName);
+            rw.Close(true);
+        }
+
         [Fact]
         public void FixChecksumUpdatesSizeAndCrcOfMatchingFiles()
         {
             Archive();
             long locator = ArchivedImage("1.2.3.1.1", 1);
-            t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (@p0, 'WRONG SIZE')", locator);
+            long noOnline = ArchivedImage("1.2.3.1.5", 1);
+            long differs = ArchivedImage("1.2.3.1.4", 1);
+            OnlineCopy(locator, "1.2.3.1.1", "Doe^Jane");
+            OnlineCopy(differs, "1.2.3.1.4", "Roe^Richard");
+            t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (@p0, 'WRONG SIZE'), (@p1, 'CHECKSUM'), (@p2, 'WRONG SIZE')", locator, noOnline, differs);
 
             t.Run("013", "--fix-checksum", "--dryrun");
-            Assert.Equal(1L, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
-            Assert.Equal(DBNull.Value, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));
+            Assert.Equal(3, t.Count("select count(*) from DicomWebArchive.dbo.JBFileMappings where FileSizeInByte = 1"));
+            Assert.Equal(3, t.Count("select count(*) from Validation.dbo.BadImages where Fixed is null"));
 
             t.Run("013", "--fix-checksum");
 
             byte[] content = File.ReadAllBytes(Path.Combine(Raid, "1.2.3.1.1.dcm"));
-            Assert.Equal((long)content.Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
-            Assert.Equal((long)ToolRunner.Crc32(content), t.ScalarOn(".", "DicomWebArchive", "select Checksum from JBFileMappings"));
-            Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));
-            Assert.Equal(1, t.ScalarOn(".", "Validation", "select FileCheck from BadImages"));
-            Assert.Equal(2, t.ScalarOn(".", "Validation", "select OnlineCheck from BadImages"));
+            Assert.Equal((long)content.Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings where FileMappingID = @p0", locator));
+            Assert.Equal((long)ToolRunner.Crc32(content), t.ScalarOn(".", "DicomWebArchive", "select Checksum from JBFileMappings where FileMappingID = @p0", locator));
+            string flags = "select FileCheck * 100 + OnlineCheck * 10 + Fixed from BadImages where ArchiveLocator = @p0";
+            Assert.Equal(111, t.ScalarOn(".", "Validation", flags, locator));
+            Assert.Equal(121, t.ScalarOn(".", "Validation", flags, noOnline));
+            Assert.Equal(100, t.ScalarOn(".", "Validation", flags, differs));
+            Assert.Equal(1L, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings where FileMappingID = @p0", differs));
         }
 
         [Fact]

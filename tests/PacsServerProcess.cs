@@ -26,13 +26,15 @@ namespace ElvaLor.PACS.Tools.Tests
             mProcess.ErrorDataReceived += (s, e) => { lock (mOutput) mOutput.AppendLine(e.Data); };
             mProcess.BeginOutputReadLine();
             mProcess.BeginErrorReadLine();
+            // a server started on other ports is ready when the first of them answers
+            string url = Array.Find(settings, s => s.StartsWith("--Urls="))?.Substring(7).Split(';')[0] ?? "http://localhost:8180";
             using (var http = new HttpClient())
             {
                 for (int i = 0; i < 100; i++)
                 {
                     try
                     {
-                        if (http.GetAsync("http://localhost:8180/status").Result.IsSuccessStatusCode) return;
+                        if (http.GetAsync(url + "/status").Result.IsSuccessStatusCode) return;
                     }
                     catch (AggregateException) { }
                     Thread.Sleep(200);

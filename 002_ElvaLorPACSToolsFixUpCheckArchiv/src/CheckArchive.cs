@@ -107,12 +107,14 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckArchive
         }
 
         /// <summary>
-        /// Records a problem once; a later run does not add the same locator and status again.
+        /// Records a problem once; a later run does not add the same locator and status again. A
+        /// locator keeps one unfixed row: a new finding replaces it, unless that row is DELETED.
         /// </summary>
         private void AddBadImage(long locator, string status)
         {
-            Execute("if not exists (select 1 from Validation.dbo.BadImages where ArchiveLocator = @p0 and Status = @p1) " +
-                "insert into Validation.dbo.BadImages (ArchiveLocator, Status) values (@p0, @p1)", locator, status);
+            Execute("if not exists (select 1 from Validation.dbo.BadImages where ArchiveLocator = @p0 and (Status = @p1 or (Status = 'DELETED' and Fixed is NULL))) " +
+                "begin delete from Validation.dbo.BadImages where ArchiveLocator = @p0 and Fixed is NULL " +
+                "insert into Validation.dbo.BadImages (ArchiveLocator, Status) values (@p0, @p1) end", locator, status);
         }
 
         /// <summary>
@@ -185,8 +187,13 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckArchive
 
         private void CheckRaidDir(int raidDirID, string raidPath)
         {
+            if (!Directory.Exists(raidPath))
+            {
+                WriteLine("Cannot reach " + raidPath + ", skipped.");
+                return;
+            }
             WriteLine("Checking " + raidPath);
-            Dictionary<string, FileEntry> files = Directory.Exists(raidPath) ? GetFiles(raidPath) : new Dictionary<string, FileEntry>();
+            Dictionary<string, FileEntry> files = GetFiles(raidPath);
             List<CRCEntry> names = new List<CRCEntry>();
             List<DBEntry> entries = GetMappings(raidDirID, names);
             for (int i = 0; i < entries.Count; i++)
@@ -215,9 +222,14 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckArchive
                 }
                 else if (Restore)
                 {
-                    SqlCommand cmd = new SqlCommand("delete from Validation.dbo.BadImages where ArchiveLocator = @ArchiveLocator and Status <> 'DELETED' and Fixed is NULL", mDB);
+                    // only a problem this run's checks cover is known to be gone
+                    SqlCommand cmd = new SqlCommand("delete from Validation.dbo.BadImages where ArchiveLocator = @ArchiveLocator and Fixed is NULL and (Status = 'MISSING' " +
+                        "or (Status = 'WRONG SIZE' and @Size = 1) or (Status = 'CHECKSUM' and @CheckSum = 1) or (Status = 'CORRUPT' and @DICOM = 1))", mDB);
                     cmd.CommandType = CommandType.Text;
                     cmd.Parameters.AddWithValue("@ArchiveLocator", entry.ArchiveLocator);
+                    cmd.Parameters.AddWithValue("@Size", VerifyFileSize ? 1 : 0);
+                    cmd.Parameters.AddWithValue("@CheckSum", VerifyCheckSum ? 1 : 0);
+                    cmd.Parameters.AddWithValue("@DICOM", VerifyDICOM ? 1 : 0);
                     mNumRestored += cmd.ExecuteNonQuery();
                 }
             }
@@ -259,7 +271,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckArchive
         {
             SqlCommand cmd = new SqlCommand("select F.FileMappingID from DicomWebArchive.dbo.JBFileMappings F " +
                 "where not exists (select 1 from DicomWebDB.dbo.Image I where I.ArchiveLocator = F.FileMappingID) " +
-                "and not exists (select 1 from Validation.dbo.BadImages B where B.ArchiveLocator = F.FileMappingID)", mDB);
+                "and not exists (select 1 from Validation.dbo.BadImages B where B.ArchiveLocator = F.FileMappingID and B.Status = 'DELETED')", mDB);
             cmd.CommandType = CommandType.Text;
             List<long> deleted = new List<long>();
             using (SqlDataReader reader = cmd.ExecuteReader())

@@ -14,8 +14,10 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckCloud
                 CheckCloud cc = new CheckCloud(db);
                 if (accessionNumber != null)
                     cc.CheckAccessionNumber(accessionNumber);
-                else
+                else if (table != null)
                     cc.CheckTable(table);
+                else
+                    Console.WriteLine("Give --accession-number or --table.");
             }
             catch (Exception e)
             {

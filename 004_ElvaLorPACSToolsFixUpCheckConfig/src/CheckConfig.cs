@@ -90,7 +90,9 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckConfig
             if (findings.Count == 0)
                 WriteLine("All render servers agree.");
 
-            if (RepairMode == RepairEnum.RemoveUnreachable && servers.Any(s => s.RegularVersion == null))
+            if (RepairMode == RepairEnum.RemoveUnreachable && servers.All(s => s.RegularVersion == null))
+                WriteLine("No render server answers; RenderServer/Servers left as it is.");
+            else if (RepairMode == RepairEnum.RemoveUnreachable && servers.Any(s => s.RegularVersion == null))
             {
                 string repaired = string.Join(";", servers.Where(s => s.RegularVersion != null).Select(s => s.Name));
                 setDicomWebConfig("RenderServer", "Servers", repaired);

@@ -43,7 +43,7 @@ namespace interop.cmpDWDicomMCLib
     public class CDWDicomReadClass : ICDWDicomRead
     {
         const int NormalCompletion = 1, InvalidFile = 4114, NotFound = 4067, NoMoreValues = 4063, NoMoreAttributes = 4062,
-            TagAlreadyExists = 4079, InvalidTag = 4043, NoFileSystem = 4058, InvalidPrivateCode = 4041, InvalidVrCode = 4047;
+            TagAlreadyExists = 4079, NoFileSystem = 4058, InvalidPrivateCode = 4041, InvalidVrCode = 4047;
 
         static readonly string[] VRs =
         {
@@ -180,8 +180,16 @@ namespace interop.cmpDWDicomMCLib
         public void CreateTag(int group, int element)
         {
             uint tag = Tag(group, element);
-            if (Find(tag) != null) throw Fail(TagAlreadyExists, "tag exists");
-            Create(tag, DicomFile.DefaultVR(tag));
+            var el = Find(tag);
+            if (el == null)
+                Create(tag, DicomFile.DefaultVR(tag));
+            else
+            {
+                // an existing tag loses its contents
+                el.Value = new byte[0];
+                if (el.Items != null) el.Items.Clear();
+                mChanged = true;
+            }
             Ok();
         }
 
@@ -324,9 +332,10 @@ namespace interop.cmpDWDicomMCLib
         {
             uint tag = Tag(group, element);
             var el = Find(tag);
-            if (el == null) throw Fail(InvalidTag, "tag has no first value");
+            bool created = el == null;
+            if (created) el = Create(tag, DicomFile.DefaultVR(tag));
             var values = DicomFile.Values(el);
-            if (values.Count == 0) values.Add(string.Empty);
+            if (values.Count == 0 && !created) values.Add(string.Empty);
             values.Add(value ?? string.Empty);
             SetValues(el, values);
         }
@@ -428,7 +437,11 @@ namespace interop.cmpDWDicomMCLib
         public void SetFirstPrivateTagValue(string creator, ushort group, byte element, string value)
         {
             var el = FindPrivate(creator, group, element);
-            if (el == null) throw Fail(NotFound, "private tag not created");
+            if (el == null)
+            {
+                CreatePrivateTag(creator, group, element, Array.IndexOf(VRs, "LO"));
+                el = FindPrivate(creator, group, element);
+            }
             SetValues(el, new List<string> { value ?? string.Empty });
         }
     }

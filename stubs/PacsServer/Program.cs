@@ -1,5 +1,6 @@
-// Stand-in for the PACS server (see README): the SOAP and REST calls the tools make, answered from
-// the stand-in databases, and the render servers' /status pages. Start it with
+// Stand-in for the PACS server and for Google Cloud Storage (see README): the SOAP and REST calls the
+// tools make, answered from the stand-in databases, the render servers' /status pages, and the
+// Cloud Storage JSON calls the cloud tools make. Start it with
 // `dotnet run --project stubs/PacsServer`; settings in appsettings.json (or --Key=Value).
 using System;
 using System.Collections.Generic;

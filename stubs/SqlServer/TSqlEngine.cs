@@ -611,7 +611,9 @@ namespace System.Data.SqlClient
                 case "bit": return System.Convert.ToInt64(v is string bs ? (object)bs.Trim() : v) != 0 ? 1L : 0L;
                 case "float": case "real": case "decimal": case "numeric": case "money": return System.Convert.ToDouble(v, CultureInfo.InvariantCulture);
                 case "datetime": case "datetime2": case "date": case "smalldatetime":
-                    if (v is string ds) return DateTime.Parse(ds, CultureInfo.InvariantCulture).ToString(DateFormat, CultureInfo.InvariantCulture);
+                    if (v is string ds)
+                        return (DateTime.TryParseExact(ds.Trim(), new[] { "yyyyMMdd", "yyyyMMdd HH:mm", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.FFF" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime compact)
+                            ? compact : DateTime.Parse(ds, CultureInfo.InvariantCulture)).ToString(DateFormat, CultureInfo.InvariantCulture);
                     return v;
                 case "uniqueidentifier":
                     if (v is byte[] gb && gb.Length == 16) return new Guid(gb).ToString().ToUpperInvariant();
@@ -1263,6 +1265,14 @@ namespace System.Data.SqlClient
                 mInDdl = true;
                 outItems.Add(Translate(it));
                 mInDdl = false;
+            }
+            // text written into a datetime column is converted as SQL Server converts it
+            var dates = items.Where(item => item.Count > 1 && ClrType(item[1].Text) == typeof(DateTime)).Select(item => "\"" + item[0].Text + "\"").ToList();
+            if (dates.Count > 0)
+            {
+                string set = " begin update \"" + table + "\" set " + string.Join(", ", dates.Select(c => c + " = tsql_convert('datetime', " + c + ")")) + " where rowid = new.rowid; end";
+                mAfterCreate = (mAfterCreate == null ? "" : mAfterCreate + "; ") + "create trigger " + Schema(db) + ".\"datetime_" + table + "\" after insert on \"" + table + "\"" + set
+                    + "; create trigger " + Schema(db) + ".\"datetime_" + table + "_u\" after update of " + string.Join(", ", dates) + " on \"" + table + "\"" + set;
             }
             return Translate(t, 0, open) + " (" + string.Join(", ", outItems) + ")";
         }

@@ -26,7 +26,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Database
             }
             catch (Exception)
             {
-                Console.WriteLine("Error: Can't connect to server " + server);
+                Console.WriteLine("Error: Can't connect to server " + server.Server);
                 Console.WriteLine(
                     "If you try to connect to multiple servers, make sure administrator password is the same on all servers.");
                 // The message is written for the operator, and the original exception is rethrown

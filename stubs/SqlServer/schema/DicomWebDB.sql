@@ -9,7 +9,8 @@ create table Series (SeriesKey int identity(1,1) not null primary key, StudyKey 
     Modality varchar(16), SeriesNumber int, SeriesTime int, TotalImageCount int default (0))
 create table Image (SOPInstanceKey bigint identity(1,1) not null primary key, SeriesKey int, StudyKey int, PatientKey int,
     SOPInstanceUID varchar(64), ImageNumber int, FilePath varchar(256), Suffix varchar(16), FileSizeKB int, VolumeID int,
-    ArchiveLocator bigint, DataSource varchar(64), QAKey int, MigrationState tinyint default (0), RoutingState tinyint default (0))
+    ArchiveLocator bigint, DataSource varchar(64), QAKey int, MigrationState tinyint default (0), RoutingState tinyint default (0),
+    FileName as (SOPInstanceUID))
 create table StorageVolumes (VolumeID int identity(1,1) not null primary key, HostName varchar(64), ShareName varchar(256),
     LocalName varchar(256), Model varchar(16))
 create table StorageVolumes3D (VolumeID int identity(1,1) not null primary key, HostName varchar(64), ShareName varchar(256),

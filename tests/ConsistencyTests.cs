@@ -9,7 +9,7 @@ namespace ElvaLor.PACS.Tools.Tests
         readonly ToolRunner t = new ToolRunner();
         public void Dispose() => t.Dispose();
 
-        const string D = "'20240304 08:00'";
+        const string D = "'2024-03-04 08:00'", C = "'20240305 09:00:00'";
 
         /// <summary>Valid rows plus one of each of the 18 single-site kinds of inconsistency.</summary>
         void Fill(string server)
@@ -19,12 +19,12 @@ insert into UserEntries (Login) values ('admin'), ('doc');
 insert into Department (Department) values ('Radiology');
 insert into Study (StudyInstanceUID) values ('1.2.1');
 insert into Meeting (BaseTagName, BaseTagUserID, StartDate, Duration, Recurrence, RecurrenceEndDate, Color, MeetingGUID, Timestamp) values
- ('Board', 1, {D}, 60, null, null, 1, '00000000-0000-0000-0000-0000000000a1', {D}),
- ('Lost meeting', 99, {D}, 60, null, null, 1, '00000000-0000-0000-0000-0000000000a2', {D}),
- ('X', 1, {D}, 30, null, null, 2, '00000000-0000-0000-0000-0000000000a3', {D}),
- ('Y', 1, {D}, 45, null, null, 3, '00000000-0000-0000-0000-0000000000a3', {D}),
- ('Weekly', 2, {D}, 60, 'W', null, 4, '00000000-0000-0000-0000-0000000000a5', {D}),
- ('Weekly', 2, {D}, 60, 'W', null, 4, '00000000-0000-0000-0000-0000000000a6', {D});
+ ('Board', 1, {C}, 60, null, null, 1, '00000000-0000-0000-0000-0000000000a1', {D}),
+ ('Lost meeting', 99, {C}, 60, null, null, 1, '00000000-0000-0000-0000-0000000000a2', {D}),
+ ('X', 1, {C}, 30, null, null, 2, '00000000-0000-0000-0000-0000000000a3', {D}),
+ ('Y', 1, {C}, 45, null, null, 3, '00000000-0000-0000-0000-0000000000a3', {D}),
+ ('Weekly', 2, {C}, 60, 'W', null, 4, '00000000-0000-0000-0000-0000000000a5', {D}),
+ ('Weekly', 2, {C}, 60, 'W', null, 4, '00000000-0000-0000-0000-0000000000a6', {D});
 insert into Tag (TagName, UserID, MeetingKey, TagGUID, Timestamp) values
  ('Good', 1, null, '00000000-0000-0000-0000-0000000000b1', {D}),
  ('Lost', 99, null, '00000000-0000-0000-0000-0000000000b2', {D}),

@@ -105,6 +105,9 @@ namespace ElvaLor.PACS.Tools.Tests
         public void FixAuditTrailsRepairsAndDeletesMalformedEvents()
         {
             AddAuditEvents();
+            // a version 1 QA event two fields short whose last field has no "Name:" part cannot be restructured
+            t.ExecOn(".", "DicomWebTrace", "insert into EventDescription (EventTypeID, Description, ContentFormat, Version) values (2009, 'QA Report', 'Host ContentName Attr Value 2', 1)");
+            t.ExecOn(".", "DicomWebTrace", "insert into Event (EventTypeID, Content, Version, TimeStamp) values (2009, 'Host1 Report', 1, '2024-03-07 10:00:00')");
 
             string output = t.Run("012", "--server", ".");
 
@@ -112,6 +115,7 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Contains("Fixing audit trails done - updated 2 events in total", output);
             Assert.Equal("\"no protocol\" 1.2.3", t.ScalarOn(".", "DicomWebTrace", "select Content from Event where ID = 1"));
             Assert.Equal(0, Convert.ToInt32(t.ScalarOn(".", "DicomWebTrace", "select count(*) from Event where EventTypeID = 2003")));
+            Assert.Equal("Host1 Report", t.ScalarOn(".", "DicomWebTrace", "select Content from Event where EventTypeID = 2009"));
         }
 
         [Fact]
@@ -165,6 +169,10 @@ namespace ElvaLor.PACS.Tools.Tests
 
             Assert.Contains("2: Would have scheduled routing for 1 image.", output);
             Assert.Equal(0, t.Count("select count(*) from RoutingObject"));
+            // the queue is left for the real run
+            Assert.Equal(2, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from AutoRoute where Status is null")));
+            t.Run("001");
+            Assert.Equal(3, t.Count("select count(*) from RoutingObject"));
         }
     }
 }

@@ -139,6 +139,7 @@ namespace ElvaLor.PACS.Tools.Tests
 
             rw.Open(path, true);
             Assert.Throws<ApplicationException>(() => rw.Close(true));
+            rw.Dispose();
             var ex = Assert.Throws<ApplicationException>(() => rw.Open(Path.Combine(dir, "missing.dcm")));
             Assert.Contains("MC_INVALID_FILE", ex.Message);
         }

@@ -66,11 +66,12 @@ namespace ElvaLor.PACS.Tools.Tests
             long differs = ArchivedImage("1.2.3.1.4", 1);
             OnlineCopy(locator, "1.2.3.1.1", "Doe^Jane");
             OnlineCopy(differs, "1.2.3.1.4", "Roe^Richard");
-            t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (@p0, 'WRONG SIZE'), (@p1, 'CHECKSUM'), (@p2, 'WRONG SIZE')", locator, noOnline, differs);
+            // locator 99 has no mapping row: it is skipped and the rest are still fixed
+            t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (99, 'CHECKSUM'), (@p0, 'WRONG SIZE'), (@p1, 'CHECKSUM'), (@p2, 'WRONG SIZE')", locator, noOnline, differs);
 
             t.Run("013", "--fix-checksum", "--dryrun");
             Assert.Equal(3, t.Count("select count(*) from DicomWebArchive.dbo.JBFileMappings where FileSizeInByte = 1"));
-            Assert.Equal(3, t.Count("select count(*) from Validation.dbo.BadImages where Fixed is null"));
+            Assert.Equal(4, t.Count("select count(*) from Validation.dbo.BadImages where Fixed is null"));
 
             t.Run("013", "--fix-checksum");
 

@@ -45,8 +45,8 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.True(File.Exists(Path.Combine(Level0, "unknown", "9.9_dcm")));
             Assert.True(File.Exists(Path.Combine(Level0, "1.3_dcm")));
             Assert.Contains("Found 1 orphaned image(s) in ImageCompressionLevel table", output);
-            Assert.Equal(0, t.Count("select count(*) from ImageCompressionLevel where SOPInstanceKey = 4"));
-            Assert.Equal(1, t.Count("select count(*) from ImageCompressionLevel where SOPInstanceKey = 3"));
+            // without --delete the orphaned row is only reported
+            Assert.Equal(2, t.Count("select count(*) from ImageCompressionLevel"));
         }
 
         [Fact]
@@ -61,6 +61,8 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Contains("Found 1 orphaned image(s) in ImageCompressionLevel table, deleting...", t.Run("014", "--delete"));
             Assert.False(File.Exists(Path.Combine(Level0, "1.1_dcm")));
             Assert.False(Directory.Exists(Path.Combine(Level0, "orphaned")));
+            Assert.Equal(0, t.Count("select count(*) from ImageCompressionLevel where SOPInstanceKey = 4"));
+            Assert.Equal(1, t.Count("select count(*) from ImageCompressionLevel where SOPInstanceKey = 3"));
         }
     }
 }

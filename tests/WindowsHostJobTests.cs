@@ -46,6 +46,10 @@ namespace ElvaLor.PACS.Tools.Tests
         public void CheckVolumeRootMovesOrphansAndRemovesMissingVolumes()
         {
             FillVolumes();
+            // a second root that holds no volume file: the run goes on to check it
+            t.Exec("insert into StorageVolumes3D (HostName, ShareName, LocalName) values ('vs2', 'vol', 'E:\\\\vol')");
+            t.Exec("insert into Volume (VolumeID, FileName, Insertion) values (2, 'lost.exm', @p0)", Old);
+            Directory.CreateDirectory(Path.Combine(t.Dir, "unc", "vs2", "vol"));
 
             string output = t.Run("006", "--db", ".", "--verify");
 
@@ -57,7 +61,8 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Equal(0, t.Count("select count(*) from Volume where FileName = 'gone.exm'"));
             Assert.Equal(0, t.Count("select count(*) from VolSeries") + t.Count("select count(*) from VolImage"));
             Assert.Equal(0, t.Count("select TotalImageCount from Series where SeriesKey = 1"));
-            Assert.Equal(4, t.Count("select count(*) from Volume"));
+            Assert.Contains("Done with folder " + @"\\vs2\vol", output);
+            Assert.Equal(4, t.Count("select count(*) from Volume where VolumeID = 1"));
         }
 
         [Fact]
@@ -80,9 +85,11 @@ namespace ElvaLor.PACS.Tools.Tests
         void FillImages(string host)
         {
             t.Exec("insert into StorageVolumes (HostName, ShareName, LocalName, Model) values (@p0, 'images', @p1, 'ymds')", host, Path.Combine(t.Dir, "unc", "fs1", "images"));
-            t.Exec("insert into Image (SeriesKey, StudyKey, SOPInstanceUID, Suffix, VolumeID) values (1, 1, '1.2.3.1', 'dcm', 1)");
-            t.Exec("insert into ImageCompressionLevel (SOPInstanceKey, CompressionLevel) values (1, 1)");
+            // the same instance stored a second time under another suffix: both files are owned
+            t.Exec("insert into Image (SeriesKey, StudyKey, SOPInstanceUID, Suffix, VolumeID) values (1, 1, '1.2.3.1', 'dcm', 1), (2, 2, '1.2.3.1', 'j2k', 1)");
+            t.Exec("insert into ImageCompressionLevel (SOPInstanceKey, CompressionLevel) values (1, 1), (2, 2)");
             File(Path.Combine(StudyFolder, "1.2.3.1_dcm"), new byte[10]);
+            File(Path.Combine(StudyFolder, "1.2.3.1_j2k"), new byte[10]);
             File(Path.Combine(StudyFolder, "1.2.3.1_old"), new byte[10]);
             File(Path.Combine(StudyFolder, "9.9.9_dcm"), new byte[10]);
         }
@@ -98,10 +105,12 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Contains("1.2.3.1_old overwritten", output);
             Assert.Contains("9.9.9_dcm unknown", output);
             Assert.Contains("Found 2 orphans (1 unknown, 1 overwritten)", output);
-            Assert.Equal(3, Directory.GetFiles(StudyFolder).Length);
+            Assert.Equal(4, Directory.GetFiles(StudyFolder).Length);
 
             Assert.Contains("Deleted 2 orphans (1 unknown, 1 overwritten)", t.Run("011", "--delete-orphans"));
-            Assert.Equal(new[] { "1.2.3.1_dcm" }, Array.ConvertAll(Directory.GetFiles(StudyFolder), Path.GetFileName));
+            var left = Array.ConvertAll(Directory.GetFiles(StudyFolder), Path.GetFileName);
+            Array.Sort(left);
+            Assert.Equal(new[] { "1.2.3.1_dcm", "1.2.3.1_j2k" }, left);
         }
 
         [Fact]

@@ -200,15 +200,17 @@ namespace ElvaLor.PACS.Tools.FixUp.AutoRouting
                 ImageInfo ii = list[i];
                 // Images whose archive mapping could not be resolved keep a null path and are left
                 // out.
-                if (!DryRun && !string.IsNullOrEmpty(ii.FilePath))
+                if (string.IsNullOrEmpty(ii.FilePath))
+                    continue;
+                if (!DryRun)
                 {
                     SOPInstanceKeyParm.Value = ii.SOPInstanceKey;
                     FilePathParm.Value = ii.FilePath;
                     SeriesKeyParm.Value = ii.SeriesKey;
                     DestAETParm.Value = destAET;
                     insertCmd.ExecuteNonQuery();
-                    numImagesScheduled++;
                 }
+                numImagesScheduled++;
             }
             WriteMessage(studyKey, numImagesScheduled);
         }
@@ -220,7 +222,9 @@ namespace ElvaLor.PACS.Tools.FixUp.AutoRouting
              for (int i = 0; i < list.Count; ++i)
             {
                 ImageInfo ii = list[i];
-                if (!DryRun && !string.IsNullOrEmpty(ii.FilePath))
+                if (string.IsNullOrEmpty(ii.FilePath))
+                    continue;
+                if (!DryRun)
                 {
                     using(SqlCommand spCmd = new SqlCommand("ar_addRoutingObjectEx_Rule1", mDB))
                     {
@@ -235,8 +239,7 @@ namespace ElvaLor.PACS.Tools.FixUp.AutoRouting
                         spCmd.ExecuteNonQuery();
                     }
                 }
-                // This counts every image, including ones skipped for having no path and all
-                // images in a dry run, unlike DicomSend which counts only inserted rows.
+                // Like DicomSend, this counts the images with a path, in a dry run too.
                 numImagesScheduled++;
             }
             WriteMessage(studyKey, numImagesScheduled);
@@ -272,13 +275,17 @@ constraint PK_StudyKey primary key clustered (StudyKey asc, DestAET)
 
         public void doRun()
         {
+            // The rows are taken in key order after the previous one, so a dry run, which leaves
+            // Status as it is, still moves on and ends.
+            int studyKey = 0;
+            string destAET = String.Empty;
             while (true)
             {
-                int studyKey = 0;
-                string destAET = null;
-                using (SqlCommand selectCmd = new SqlCommand("select top 1 StudyKey, DestAET from Validation.dbo.AutoRoute where Status is NULL order by StudyKey", mDB))
+                using (SqlCommand selectCmd = new SqlCommand("select top 1 StudyKey, DestAET from Validation.dbo.AutoRoute where Status is NULL and (StudyKey > @StudyKey or (StudyKey = @StudyKey and DestAET > @DestAET)) order by StudyKey, DestAET", mDB))
                 {
                     selectCmd.CommandType=System.Data.CommandType.Text;
+                    selectCmd.Parameters.AddWithValue("@StudyKey", studyKey);
+                    selectCmd.Parameters.AddWithValue("@DestAET", destAET);
                     SqlDataReader r = selectCmd.ExecuteReader();
                     // No unprocessed row left ends the run.
                     if (!r.Read())
@@ -293,17 +300,19 @@ constraint PK_StudyKey primary key clustered (StudyKey asc, DestAET)
                     else
                         DicomSend(studyKey, destAET);
                 }
-                // Marks the row DONE even when none of its images was scheduled or in a dry run,
-                // so a dry run still uses up the queue and the loop cannot pick the same row
-                // again.
-                using (SqlCommand c = new SqlCommand("update Validation.dbo.AutoRoute set Status = 'DONE' where StudyKey=@StudyKey and DestAET=@DestAET", mDB))
+                // Marks the row DONE even when none of its images was scheduled; a dry run leaves
+                // the queue for the real run.
+                if (!DryRun)
                 {
-                    c.CommandType = System.Data.CommandType.Text;
-                    c.Parameters.AddWithValue("@StudyKey", studyKey);
-                    // An empty DestAET from the select is written back as an empty string, which
-                    // matches the column default of '' that the queued row holds.
-                    c.Parameters.Add("@DestAET", System.Data.SqlDbType.VarChar).Value = destAET;
-                    c.ExecuteNonQuery();
+                    using (SqlCommand c = new SqlCommand("update Validation.dbo.AutoRoute set Status = 'DONE' where StudyKey=@StudyKey and DestAET=@DestAET", mDB))
+                    {
+                        c.CommandType = System.Data.CommandType.Text;
+                        c.Parameters.AddWithValue("@StudyKey", studyKey);
+                        // An empty DestAET from the select is written back as an empty string, which
+                        // matches the column default of '' that the queued row holds.
+                        c.Parameters.Add("@DestAET", System.Data.SqlDbType.VarChar).Value = destAET;
+                        c.ExecuteNonQuery();
+                    }
                 }
                 using (SqlCommand checkCmd = new SqlCommand("select count(1) from RoutingObject where (Status = 1 or Status = 5) and DeleteJobKey is null",mDB))
                 {

@@ -92,10 +92,18 @@ where StudyInstanceUID=@StudyInstanceUID", mDB);
                     try
                     {
                         dwTagRW.Open(dicomFile.FilePath, readUpToPixelDataOnly: true);
-                        String filePatientName = dwTagRW.GetFirstTagValue(0x0010, 0x0010);
-                        String filePatientID = dwTagRW.GetFirstTagValue(0x0010, 0x0020);
-                        String fileStudyInstanceUID = dwTagRW.GetFirstTagValue(0x0020, 0x000D);
-                        dwTagRW.Close(false);
+                        String filePatientName, filePatientID, fileStudyInstanceUID;
+                        // Closed also when a read throws, so the next series opens a closed reader.
+                        try
+                        {
+                            filePatientName = dwTagRW.GetFirstTagValue(0x0010, 0x0010) ?? string.Empty;
+                            filePatientID = dwTagRW.GetFirstTagValue(0x0010, 0x0020);
+                            fileStudyInstanceUID = dwTagRW.GetFirstTagValue(0x0020, 0x000D);
+                        }
+                        finally
+                        {
+                            dwTagRW.Close(false);
+                        }
                         String compareString = string.Empty;
                         // Only carets are ignored here, so "DOE^JANE" and "DOEJANE" count as
                         // equal. Case is still significant.
@@ -279,7 +287,7 @@ order by C.StudyKey desc", mDB);
                         // The shared reader is dropped after an exception, so the next file opens
                         // with a new instance and not one left open by the failure.
                         mMergeTagRW = null;
-                        WriteLine(string.Format("Read error: " + dicomFile.FilePath + ", " + ex.Message));
+                        WriteLine(string.Format("Read error: {0}, {1}", dicomFile.FilePath, ex.Message));
                         status = "CORRUPT";
                         if (!mVerifyAllFiles)
                         {
@@ -349,7 +357,7 @@ order by C.StudyKey desc", mDB);
             }
             catch (Exception ex)
             {
-                WriteLine(string.Format("Read error: " + fileName + ", " + ex.Message));
+                WriteLine(string.Format("Read error: {0}, {1}", fileName, ex.Message));
                 return false;
             }
 
@@ -366,7 +374,7 @@ order by C.StudyKey desc", mDB);
 			}
 			catch (Exception)
 			{
-				WriteLine(string.Format("Illegal study date in " + fileName + ": " + studyDate));
+				WriteLine(string.Format("Illegal study date in {0}: {1}", fileName, studyDate));
 				return false;
 			}
 
@@ -388,7 +396,7 @@ order by C.StudyKey desc", mDB);
 			}
 			catch (Exception)
 			{
-				WriteLine(string.Format("Illegal study time in " + fileName + ": " + studyTime));
+				WriteLine(string.Format("Illegal study time in {0}: {1}", fileName, studyTime));
 				return false;
 			}
 			return true;
@@ -559,11 +567,19 @@ order by C.StudyKey desc", mDB);
                 throw new System.ApplicationException("DWTagRW.Open() failed");
             }
             bool isDefault;
-            string accession = mMergeTagRW.GetFirstTagValue(0x0008, 0x0050, out isDefault) ?? string.Empty;
-            string patientName = mMergeTagRW.GetFirstTagValue(0x0010, 0x0010, out isDefault) ?? string.Empty;
-            string patientID = mMergeTagRW.GetFirstTagValue(0x0010, 0x0020, out isDefault) ?? string.Empty;
-            string studyInstance = mMergeTagRW.GetFirstTagValue(0x0020, 0x000D, out isDefault) ?? string.Empty;
-            mMergeTagRW.Close(false);
+            string accession, patientName, patientID, studyInstance;
+            // Closed also when a read throws, before the caller drops the reader.
+            try
+            {
+                accession = mMergeTagRW.GetFirstTagValue(0x0008, 0x0050, out isDefault) ?? string.Empty;
+                patientName = mMergeTagRW.GetFirstTagValue(0x0010, 0x0010, out isDefault) ?? string.Empty;
+                patientID = mMergeTagRW.GetFirstTagValue(0x0010, 0x0020, out isDefault) ?? string.Empty;
+                studyInstance = mMergeTagRW.GetFirstTagValue(0x0020, 0x000D, out isDefault) ?? string.Empty;
+            }
+            finally
+            {
+                mMergeTagRW.Close(false);
+            }
 
             // Only the accession number is trimmed. The other tags must match exactly, except the
             // patient name, which ignores case.
@@ -749,7 +765,7 @@ where Status = 'BAD' order by StudyKey desc", mDB);
 			// Check version to see if this is a pre 7.1.12 DWDB
 			string verValue = getDicomWebConfig("Common", "Version");
 			string[] verNumbers = verValue.Split('.');
-			if (verNumbers.Length <= 3)
+			if (verNumbers.Length < 3)
 			{
 				return false;
 			}

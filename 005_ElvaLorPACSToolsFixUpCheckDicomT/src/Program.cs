@@ -19,8 +19,8 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckDicomTag
                             bool verify = false
         )
         {
-            // Any exception is printed here rather than propagated, so because Main returns void
-            // the process exits with code 0 even on failure.
+            // Any exception is printed here rather than propagated; the exit code 1 still tells a
+            // calling script that the run failed.
             try
             {
                 new CheckDicomTags(db)
@@ -37,6 +37,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckDicomTag
             {
                 Console.WriteLine("Error during execution of tool. Exception was:");
                 Console.WriteLine(exception.ToString());
+                Environment.ExitCode = 1;
             }
         }
     }

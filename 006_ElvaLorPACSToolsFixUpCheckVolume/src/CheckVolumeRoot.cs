@@ -256,6 +256,9 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
             IntPtr hFile = FindFirstFile(folder + @"\*.exm", out x);
             if (hFile == INVALID_HANDLE_VALUE)
             {
+                // ERROR_FILE_NOT_FOUND: the folder holds no volume file, so there is nothing to list.
+                if (Marshal.GetLastWin32Error() == 2)
+                    return;
                 mLog.WriteLine("Error: Cannot get files in {0}, terminating...", folder);
                 throw new ApplicationException("FindFirstFile() failed");
             }

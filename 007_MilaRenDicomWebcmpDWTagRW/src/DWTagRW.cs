@@ -564,7 +564,8 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
 
         /// <summary>
         /// Locked and guarded by m_bDisposed so that a second call does nothing. It commits any
-        /// changes through Close(true) before the toolkit library is closed.
+        /// changes through Close(true), or closes without writing a file opened with the
+        /// ReadUpToPixelOnly option, before the toolkit library is closed.
         /// </summary>
         public void Dispose()
         {
@@ -573,7 +574,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
 
                 if (!m_bDisposed)
                 {
-                    Close(true);
+                    Close(!m_bReadUpToPixelOnly);
                     if (TagReader != null)
                     {
                         TagReader.CloseMergeLibrary();

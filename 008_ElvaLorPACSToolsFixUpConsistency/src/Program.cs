@@ -149,15 +149,20 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         Console.WriteLine("Performing cross site checks in auto preserver mode.");
 
                         List<IResolvable> inconsistencies;
+                        var connections = new List<SqlConnection>();
 
                         // Only one cross-site inconsistency is solved per pass. The data of all
                         // servers is then reloaded, because one fix can remove or change other
                         // findings.
                         while (true)
                         {
+                            // The loaded rows carry their connection, so the previous pass's
+                            // connections are closed only now that its solution has run.
+                            connections.ForEach(connection => connection.Dispose());
+                            connections = configuration.DatabaseServers.Select(ReadHelper.ConnectDB).ToList();
                             var meetingsAndLabelData =
-                                configuration.DatabaseServers.Select(serverInfo =>
-                                    MeetingsAndLabelData.LoadFrom(ReadHelper.ConnectDB(serverInfo), serverInfo.Server))
+                                configuration.DatabaseServers.Select((serverInfo, i) =>
+                                    MeetingsAndLabelData.LoadFrom(connections[i], serverInfo.Server))
                                     .ToList();
 
                             var checkResults = crossSiteChecks.Select(check =>
@@ -208,6 +213,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                                 break;
                             }
                         }
+                        connections.ForEach(connection => connection.Dispose());
 
                         // This holds the findings from the last pass, which are exactly the ones
                         // that have no Preserve solution.
@@ -411,13 +417,17 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                 Console.WriteLine("Performing cross site checks in auto delete mode.");
 
                 List<IResolvable> inconsistencies;
+                var connections = new List<SqlConnection>();
 
                 // One cross-site deletion per pass, followed by a full reload from every server.
                 while (true)
                 {
+                    // The previous pass's connections are closed once its deletion has run.
+                    connections.ForEach(connection => connection.Dispose());
+                    connections = serverInfos.Select(ReadHelper.ConnectDB).ToList();
                     var meetingsAndLabelData =
-                        serverInfos.Select(serverInfo =>
-                                MeetingsAndLabelData.LoadFrom(ReadHelper.ConnectDB(serverInfo), serverInfo.Server))
+                        serverInfos.Select((serverInfo, i) =>
+                                MeetingsAndLabelData.LoadFrom(connections[i], serverInfo.Server))
                             .ToList();
 
                     var checkResults = crossSiteChecks.Select(check =>
@@ -462,6 +472,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         break;
                     }
                 }
+                connections.ForEach(connection => connection.Dispose());
 
                 if (inconsistencies.Count > 0)
                 {
@@ -586,13 +597,17 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                 Console.WriteLine(
                     "------------------------------------------------------------------------------------------");
 
+                var connections = new List<SqlConnection>();
                 // If every finding in a pass is skipped, the pass ends without a change and the
                 // same findings are loaded and shown again, until the user cancels.
                 do
                 {
+                    // The previous pass's connections are closed once its chosen solution has run.
+                    connections.ForEach(connection => connection.Dispose());
+                    connections = databaseServers.Select(ReadHelper.ConnectDB).ToList();
                     var meetingsAndLabelData =
-                        databaseServers.Select(serverInfo =>
-                                MeetingsAndLabelData.LoadFrom(ReadHelper.ConnectDB(serverInfo), serverInfo.Server))
+                        databaseServers.Select((serverInfo, i) =>
+                                MeetingsAndLabelData.LoadFrom(connections[i], serverInfo.Server))
                             .ToList();
 
                     var checkResults = crossSiteChecks.Select(check =>
@@ -663,6 +678,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                         }
                     }
                 } while (!stop);
+                connections.ForEach(connection => connection.Dispose());
             }
         }
 
@@ -737,7 +753,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Consistency
                 Console.Write("Reading Data for Cross site Checks... ");
                 // The data of all servers is kept in memory at the same time for the cross-site
                 // comparison.
-                var crossSiteData = databaseServers.Select(serverInfo => MeetingsAndLabelData.LoadFrom(ReadHelper.ConnectDB(serverInfo), serverInfo.Server)).ToList();
+                var crossSiteData = databaseServers.Select(serverInfo => { using (var connection = ReadHelper.ConnectDB(serverInfo)) return MeetingsAndLabelData.LoadFrom(connection, serverInfo.Server); }).ToList();
 
                 Console.Write("Performing Cross Size Checks... ");
                 var checkResults = crossSiteChecks.Select(check =>

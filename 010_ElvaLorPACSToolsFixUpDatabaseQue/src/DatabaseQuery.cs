@@ -131,10 +131,10 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
             try
             {
                 WriteLine("Reading accession numbers...");
-                System.Data.Common.DbCommand cmd = new SqlCommand("select AccessionNumber from Study", mDB);
+                using System.Data.Common.DbCommand cmd = new SqlCommand("select AccessionNumber from Study", mDB);
                 cmd.CommandType = CommandType.Text;
 
-                SqlDataReader reader = (SqlDataReader)cmd.ExecuteReader();
+                using SqlDataReader reader = (SqlDataReader)cmd.ExecuteReader();
                 int ct = 0;
                 // The count and the read are separate queries, so rows added in between are cut
                 // off at the array size. NULL accession numbers are skipped, so ct can end below
@@ -151,6 +151,11 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
                 // Only the first mNumAccessionNumbers entries are filled, so random picks must
                 // stay below this value.
                 mNumAccessionNumbers = ct;
+                if (ct == 0)
+                {
+                    WriteLine("No accession numbers found in database.");
+                    Environment.Exit(1);
+                }
             }
             catch (Exception e)
             {
@@ -158,6 +163,8 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
                 WriteLine(e.Message);
                 Environment.Exit(1);
             }
+            // The accession numbers are all the run needs from the database.
+            mDB.Close();
         }
 
 
@@ -255,7 +262,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
             //Connect to the server
             Stopwatch w = new Stopwatch();
 
-            wsb.wsBrowserServiceSoap browser = new wsb.wsBrowserServiceSoapClient(wsb.wsBrowserServiceSoapClient.EndpointConfiguration.wsBrowserServiceSoap, "http://localhost:8180/ws/wsBrowser/wsBrowser.asmx");
+            using var browser = new wsb.wsBrowserServiceSoapClient(wsb.wsBrowserServiceSoapClient.EndpointConfiguration.wsBrowserServiceSoap, "http://localhost:8180/ws/wsBrowser/wsBrowser.asmx");
             wsb.dtoStudyQuery qry = CreateStudyQuery();
             wsb.dtoSeriesQuery seriesqry = CreateSeriesQuery();
 
@@ -275,8 +282,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
 
                 lock (this)
                 {
-                    // If no accession numbers were read, mNumAccessionNumbers is 0, Next returns 0
-                    // and the lookup reads index 0 of an empty array.
+                    // At least one accession number was read, or the tool has stopped.
                     accNum = rnd.Next(0, mNumAccessionNumbers);
                     waitTime += rnd.Next(0, 200) * WaitTimeMSec / 100;
                 }
@@ -370,7 +376,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
         private void QueryStudyDates(int numDays)
         {
             //Connect to the server
-            wsb.wsBrowserServiceSoap browser = new wsb.wsBrowserServiceSoapClient(wsb.wsBrowserServiceSoapClient.EndpointConfiguration.wsBrowserServiceSoap, "http://localhost:8180/ws/wsBrowser/wsBrowser.asmx");
+            using var browser = new wsb.wsBrowserServiceSoapClient(wsb.wsBrowserServiceSoapClient.EndpointConfiguration.wsBrowserServiceSoap, "http://localhost:8180/ws/wsBrowser/wsBrowser.asmx");
             wsb.dtoStudyQuery qry = CreateStudyQuery();
 
             DateTime date = DateTime.Now;
@@ -424,7 +430,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
             w.Reset();
             w.Start();
 
-            wsSessionServiceSoap ws = new wsSessionServiceSoapClient(wsSessionServiceSoapClient.EndpointConfiguration.wsSessionServiceSoap, "http://localhost/ws/wsClient/wsSession.asmx");
+            using var ws = new wsSessionServiceSoapClient(wsSessionServiceSoapClient.EndpointConfiguration.wsSessionServiceSoap, "http://localhost/ws/wsClient/wsSession.asmx");
             dtoLaunch3DSession dtoLaunch = new dtoLaunch3DSession();
 
             dtoLaunch.ClearPassword = Password;

@@ -153,14 +153,16 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
                     if (fsuid.Length <= 64)
                     {
                         uid.Value = fsuid;
-                        object r = cmd.ExecuteScalar();
-                        if (r != null)
+                        using (SqlDataReader r = cmd.ExecuteReader())
                         {
-                            exists = true;
-                            // A row for the UID on this volume means the image is known; if its
-                            // name with the current suffix differs, this file is an overwritten
-                            // copy.
-                            match = (string)r == f;
+                            while (r.Read())
+                            {
+                                exists = true;
+                                // A row for the UID on this volume means the image is known; if
+                                // none of its names with a stored suffix is this file, it is an
+                                // overwritten copy.
+                                match |= r.GetString(0) == f;
+                            }
                         }
                     }
 
@@ -209,9 +211,9 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
                 }
 
                 // Two remaining entries are only "." and "..", so the folder holds nothing else
-                // and can be removed; a failed deletion leaves the count high and keeps the
-                // folder.
-                if (numEntries == 2)
+                // and can be removed when deleting; a failed deletion leaves the count high and
+                // keeps the folder.
+                if (Delete && numEntries == 2)
                 {
                     Directory.Delete(StudyFolder);
                 }

@@ -318,9 +318,9 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                     while (rd.Read())
                     {
                         ArchiveOrphaned orphan = new ArchiveOrphaned();
-                        orphan.RaidDirID = rd[0] == null ? 0 : (int)rd[0];
-                        orphan.FileName = rd[1] == null ? string.Empty : (string)rd[1];
-                        orphan.FullPath = rd[2] == null ? string.Empty : (string)rd[2];
+                        orphan.RaidDirID = rd.IsDBNull(0) ? 0 : (int)rd[0];
+                        orphan.FileName = rd.IsDBNull(1) ? string.Empty : (string)rd[1];
+                        orphan.FullPath = rd.IsDBNull(2) ? string.Empty : (string)rd[2];
                         Orphans.Add(orphan);
                     }
                     rd.Close();
@@ -340,9 +340,8 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
             foreach( Object obj in Orphans)
             {
                 ArchiveOrphaned orphan = (ArchiveOrphaned)obj;
-                // Rows with a NULL column are skipped. A NULL arrives as DBNull rather than null,
-                // so the null checks above do not catch it, and the cast throws into the read
-                // loop's catch.
+                // Rows with a NULL column are skipped: the read above turns it into an empty
+                // value.
                 if ((orphan.FullPath != string.Empty) && (orphan.FileName != string.Empty) && (orphan.RaidDirID > 0))
                 {
                     // This section is for deleting the files from the archive.
@@ -552,15 +551,14 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                     {
                         FullPath = (string)cmd.ExecuteScalar();
                         // If the locator has no mapping, ExecuteScalar returns null and Trim
-                        // throws. The catch then returns, which ends the whole checksum pass
-                        // instead of skipping just this locator.
+                        // throws. The catch then skips just this locator.
                         FullPath = FullPath.Trim();
                     }
                     catch (Exception ex)
                     {
                         if (mVerboseLevel > 0)
                             mLog.WriteLine("Could not access Validation database. " + ex.Message);
-                        return;
+                        continue;
                     }
                 }
 

@@ -273,37 +273,42 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
                 mLog.WriteLine("Error: Cannot get files in {0}, terminating...", folder);
                 throw new ApplicationException("FindFirstFile() failed");
             }
-            do
+            try
             {
-                // Directory entries, including "." and "..", are skipped, so the orphaned and
-                // unknown subfolders are never descended into.
-                if ((findData.dwFileAttributes & System.IO.FileAttributes.Directory) == 0)
+                do
                 {
-                    // Progress is printed every 200 files and once more at the end.
-                    if ((++i % 200) == 0)
-                        Info(i);
-                    string file = folder;
-                    file += "\\";
-                    file += findData.cFileName;
-                    // Converts the last-write time the same way as the system time. The sum is
-                    // unsigned, so a last-write time before 1970 would wrap around.
-                    ulong ftime = ((Convert.ToUInt64(findData.ftLastWriteTime.dwHighDateTime) << 32) + findData.ftLastWriteTime.dwLowDateTime) / 10000000 - 11644473600;
-                    // Only files last written more than 21600 s (6 hours) ago are checked. For
-                    // example, a file written 3 hours ago is logged as "too new (180 min)" and
-                    // left alone.
-                    if (systime > ftime + 21600)
+                    // Directory entries, including "." and "..", are skipped, so the orphaned and
+                    // unknown subfolders are never descended into.
+                    if ((findData.dwFileAttributes & System.IO.FileAttributes.Directory) == 0)
                     {
-                        CheckFileInLevel0(file);
+                        // Progress is printed every 200 files and once more at the end.
+                        if ((++i % 200) == 0)
+                            Info(i);
+                        string file = folder;
+                        file += "\\";
+                        file += findData.cFileName;
+                        // Converts the last-write time the same way as the system time. The sum is
+                        // unsigned, so a last-write time before 1970 would wrap around.
+                        ulong ftime = ((Convert.ToUInt64(findData.ftLastWriteTime.dwHighDateTime) << 32) + findData.ftLastWriteTime.dwLowDateTime) / 10000000 - 11644473600;
+                        // Only files last written more than 21600 s (6 hours) ago are checked. For
+                        // example, a file written 3 hours ago is logged as "too new (180 min)" and
+                        // left alone.
+                        if (systime > ftime + 21600)
+                        {
+                            CheckFileInLevel0(file);
+                        }
+                        else
+                        {
+                            mLog.WriteLine("File {0} too new ({1} min)", findData.cFileName, (Convert.ToInt64(systime) - Convert.ToInt64(ftime)) / 60);
+                        }
                     }
-                    else
-                    {
-                        mLog.WriteLine("File {0} too new ({1} min)", findData.cFileName, (Convert.ToInt64(systime) - Convert.ToInt64(ftime)) / 60);
-                    }
-                }
-            } while (FindNextFile(findHandle, out findData));
-            // The handle is closed only when the loop ends normally. An exception thrown from
-            // CheckFileInLevel0 skips this line.
-            FindClose(findHandle);
+                } while (FindNextFile(findHandle, out findData));
+            }
+            finally
+            {
+                // Closed also when CheckFileInLevel0 throws.
+                FindClose(findHandle);
+            }
             Info(i);
             WriteLine("Done.");
         }
@@ -534,8 +539,9 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
             cmd = new SqlCommand("delete ImageCompressionLevel where SOPInstanceKey=@SOPInstanceKey and CompressionLevel = 0", mDB);
             cmd.CommandType = System.Data.CommandType.Text;
             SqlParameter param2 = cmd.Parameters.Add("SOPInstanceKey", SqlDbType.BigInt);
-            // A dry run stops here after counting, so nothing is removed from the table.
-            if (mDryRun)
+            // A dry run, or a run without delete mode, stops here after counting, so nothing is
+            // removed from the table.
+            if (mDryRun || !mDelete)
             {
                 return;
             }

@@ -112,9 +112,10 @@ namespace ElvaLor.PACS.Tools.FixUp.PruneArchive{
         
         string url = String.Format ("/ext/data.svc/studies/{0}", studyResourceUri);
         try{
-          // Blocks on each delete in turn; a non-success status throws HttpRequestException, which
-          // is caught below so one failure does not stop the loop.
-          mHttpClient.DeleteAsync(url).Result.EnsureSuccessStatusCode();
+          // Blocks on each delete in turn; a non-success status or a transport failure throws
+          // HttpRequestException, unwrapped, which is caught below so one failure does not stop
+          // the loop.
+          mHttpClient.DeleteAsync(url).GetAwaiter().GetResult().EnsureSuccessStatusCode();
           ++deletedCount;
           WriteLine(String.Format("Deleted study {0} ...", study.studyInstanceUID));
         } catch (HttpRequestException ex) {

@@ -73,13 +73,14 @@ namespace ElvaLor.PACS.Tools.FixUp.SUIDTest
 		{
 			WriteLine( "Testing uniqueness of derived SUIDs..." );
 
-			var command = new SqlCommand(
+			using var command = new SqlCommand(
 				"select distinct PatientID, AccessionNumber, StudyKey from Patient P join Study S on P.PatientKey = S.PatientKey",
 				mDB )
 			{
 				CommandType = CommandType.Text
 			};
-			var reader = command.ExecuteReader();
+			// Closing the reader also closes the connection, which nothing else uses.
+			using var reader = command.ExecuteReader( CommandBehavior.CloseConnection );
 
 			var collisionsFound = 0;
 

@@ -360,7 +360,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
         
         private int AddJob(string job)
         {
-            var client = new wsQCServiceSoapClient(wsQCServiceSoapClient.EndpointConfiguration.wsQCServiceSoap, "http://localhost:8180/ws/wsQC/wsQC.asmx");
+            using var client = new wsQCServiceSoapClient(wsQCServiceSoapClient.EndpointConfiguration.wsQCServiceSoap, "http://localhost:8180/ws/wsQC/wsQC.asmx");
             var qcJob = new dtoQCJob
             {
                 CheckOnly = false,

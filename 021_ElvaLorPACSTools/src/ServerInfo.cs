@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Text;
 
 namespace ElvaLor.PACS.Tools
@@ -40,7 +41,8 @@ namespace ElvaLor.PACS.Tools
                 // Without a user name the connection falls back to Windows authentication.
                 if(!string.IsNullOrEmpty(UserID))
                 {
-                    str.Append(";User ID=").Append(UserID);
+                    // Quoted where needed, so ';', '=' or quotes in a credential stay part of it.
+                    DbConnectionStringBuilder.AppendKeyValuePair(str.Append(';'), "User ID", UserID);
                 }
                 else
                 {
@@ -49,7 +51,7 @@ namespace ElvaLor.PACS.Tools
 
                 if(!string.IsNullOrEmpty(Password))
                 {
-                    str.Append(";Password=").Append(Password);
+                    DbConnectionStringBuilder.AppendKeyValuePair(str.Append(';'), "Password", Password);
                 }
 
                 return str.ToString();

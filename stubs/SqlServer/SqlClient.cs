@@ -131,6 +131,7 @@ namespace System.Data.SqlClient
         {
             var e = Run();
             var reader = new SqlDataReader(e.Results, e.RowsAffected);
+            if ((behavior & CommandBehavior.CloseConnection) != 0) reader.CloseConnection = mConnection;
             mConnection.OpenReader = reader;
             return reader;
         }
@@ -202,6 +203,7 @@ namespace System.Data.SqlClient
         readonly int mRecordsAffected;
         int mSet, mRow = -1;
         bool mClosed;
+        internal SqlConnection CloseConnection;
 
         internal SqlDataReader(List<ResultSet> results, int recordsAffected) { mResults = results; mRecordsAffected = recordsAffected; }
 
@@ -224,7 +226,7 @@ namespace System.Data.SqlClient
         }
 
         public override bool NextResult() { mSet++; mRow = -1; return Current != null; }
-        public override void Close() { mClosed = true; }
+        public override void Close() { mClosed = true; CloseConnection?.Close(); }
         protected override void Dispose(bool disposing) { Close(); base.Dispose(disposing); }
         public override bool IsClosed => mClosed;
         public override int Depth => 0;

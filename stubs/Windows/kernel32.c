@@ -25,6 +25,7 @@ typedef struct { DIR *dir; char path[PATH_MAX]; char pattern[256]; } FIND;
 
 #define INVALID_HANDLE_VALUE ((void *)(intptr_t)-1)
 #define ERROR_FILE_NOT_FOUND 2
+#define ERROR_PATH_NOT_FOUND 3
 #define ERROR_NO_MORE_FILES 18
 
 static void utf16_to_utf8(const uint16_t *in, char *out, size_t size)
@@ -108,9 +109,10 @@ void *FindFirstFileW(const uint16_t *fileName, WIN32_FIND_DATAW *data)
     f->dir = opendir(f->path);
     if (f->dir == NULL || !next_entry(f, data))
     {
+        int error = f->dir == NULL ? ERROR_PATH_NOT_FOUND : ERROR_FILE_NOT_FOUND;
         if (f->dir != NULL) closedir(f->dir);
         free(f);
-        errno = ERROR_FILE_NOT_FOUND;
+        errno = error;
         return INVALID_HANDLE_VALUE;
     }
     return f;

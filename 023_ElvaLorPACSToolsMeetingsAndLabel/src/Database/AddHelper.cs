@@ -43,8 +43,9 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Database
             Console.WriteLine("local Post 7.1.14 "+ localPost7_1_14+" remotePost7_1_14 " + remotePost7_1_14 + ".");
             // With hard set, rows keep their source MeetingKey. IDENTITY_INSERT applies per
             // session, so it must be switched on over this same connection before any insert. The
-            // list helpers below switch it off again once every row is written.
-            if (hard)
+            // list helpers below switch it off again once every row is written; a dry run writes
+            // no row, so it is not switched on then.
+            if (hard && !dryrun)
             {
                 using (var cmd = new SqlCommand("SET IDENTITY_INSERT dbo.Meeting ON;", db))
                 {
@@ -355,7 +356,7 @@ values (@MeetingKey, @BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recur
 select @login = dbo.UserEntries.Login from dbo.UserEntries where dbo.UserEntries.UserID = @BaseTagUserID
 
 declare @MeetingGUID uniqueidentifier
-set @MeetingGUID = cast(hashbytes('md5', @BaseTagName + ''
+set @MeetingGUID = cast(hashbytes('md5', @BaseTagName + '|'
                            + coalesce(@login, '') + '|'
                            + convert(varchar(25), @StartDate, 121) + '|'
                            + cast(@Duration as varchar(20)) + '|'

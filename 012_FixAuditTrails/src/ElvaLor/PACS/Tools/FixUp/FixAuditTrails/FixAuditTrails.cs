@@ -301,8 +301,8 @@ namespace ElvaLor.PACS.Tools.FixUp.FixAuditTrails
                     }
                 }
 
-                // need number of items multiple of repetitions, else let fix fail
-                if (lastFields.Count % d.mRepetitions == 0)
+                // need a non-empty number of items multiple of repetitions, else let fix fail
+                if (lastFields.Count > 0 && lastFields.Count % d.mRepetitions == 0)
                 {
                     e.mContent.RemoveAt(lastItemIndex - 3);
                     e.mContent.AddRange(lastFields);

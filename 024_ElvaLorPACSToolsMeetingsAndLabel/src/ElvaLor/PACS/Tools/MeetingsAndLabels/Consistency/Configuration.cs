@@ -53,6 +53,11 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency
                 }
                 if (args[i] == "--analyze")
                 {
+                    if (operationSet)
+                    {
+                        Console.WriteLine($"Wrong argument: --analyze, --interactive, --auto-delete, and --auto-preserve are mutual exclusive.");
+                        return null;
+                    }
                     configuration.Mode = ExecutionMode.Analyze;
                     operationSet = true;
                     continue;

@@ -140,7 +140,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec(@"insert into Image (SeriesKey, StudyKey, SOPInstanceUID, FilePath, Suffix, VolumeID, ArchiveLocator, DataSource) values
                 (11, 1, '1.1.1', '2024\01', 'dcm', 1, 5, 'MOD1'), (11, 1, '1.1.2', '2024\01', 'dcm', 1, 1, 'MOD1'), (21, 2, '1.2.1', '2024\02', 'dcm', 1, null, 'MOD2')");
             t.Exec("insert into ImageCompressionLevel (SOPInstanceKey, CompressionLevel) values (1, 1), (3, 1)");
-            t.Run("001");
+            t.Run("ElvaLor.PACS.Tools.FixUp.AutoRouting");
             t.ExecOn(".", "Validation", "insert into AutoRoute (StudyKey, DestAET) values (1, 'STORE1')");
             t.ExecOn(".", "Validation", "insert into AutoRoute (StudyKey) values (2)");
         }
@@ -150,7 +150,7 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             AddRoutingData();
 
-            string output = t.Run("001", "--db", ".");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.AutoRouting", "--db", ".");
 
             Assert.Contains("1: Scheduled routing for 2 images.", output);
             Assert.Contains("2: Scheduled routing for 1 image.", output);
@@ -165,13 +165,13 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             AddRoutingData();
 
-            string output = t.Run("001", "--dryrun");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.AutoRouting", "--dryrun");
 
             Assert.Contains("2: Would have scheduled routing for 1 image.", output);
             Assert.Equal(0, t.Count("select count(*) from RoutingObject"));
             // the queue is left for the real run
             Assert.Equal(2, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from AutoRoute where Status is null")));
-            t.Run("001");
+            t.Run("ElvaLor.PACS.Tools.FixUp.AutoRouting");
             Assert.Equal(3, t.Count("select count(*) from RoutingObject"));
         }
     }

@@ -42,7 +42,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.ExecOn(".", "DicomWebArchive", "insert into JBFileMappings (RaidDirID, FileName, FileSizeInByte, Checksum) values (2, 'c.dcm', 1, 1)");
             t.Exec("insert into Image (SOPInstanceUID, ArchiveLocator) values ('c', 6)");
 
-            string output = t.Run("002", "--db", ".", "--filesize", "--checksum");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--db", ".", "--filesize", "--checksum");
 
             Assert.Contains("raid2, skipped.", output);
             Assert.Contains("1 missing, 2 wrong size, 1 wrong checksum, 0 corrupt, 1 orphaned files", output);
@@ -54,14 +54,14 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Equal("orphan.dcm", t.ScalarOn(".", "Validation", "select FileName from ArchiveOrphaned"));
 
             // --restore keeps what this run did not check; a second run adds nothing twice; --restart starts afresh
-            t.Run("002", "--restore");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--restore");
             Assert.Equal(4, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from BadImages")));
             File.WriteAllText(Path.Combine(Raid, "b", "missing.dcm"), "gone");
-            Assert.Contains("1 restored", t.Run("002", "--filesize", "--checksum", "--restore"));
+            Assert.Contains("1 restored", t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--filesize", "--checksum", "--restore"));
             Assert.Null(t.ScalarOn(".", "Validation", "select Status from BadImages where ArchiveLocator = @p0", missing));
             Assert.Equal(3, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from BadImages")));
             File.Delete(Path.Combine(Raid, "b", "missing.dcm"));
-            t.Run("002", "--restart");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--restart");
             Assert.Equal(2, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from BadImages")));
             Assert.Equal(1, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from ArchiveOrphaned")));
         }
@@ -83,14 +83,14 @@ namespace ElvaLor.PACS.Tools.Tests
             rw.Close(true);
             File.WriteAllText(Path.Combine(Raid, "stray.dcm"), "x");
 
-            t.Run("002", "--filesize", "--dicom", "--compress");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--filesize", "--dicom", "--compress");
             Assert.Equal("WRONG SIZE", Status(1));
             t.Run("013", "--fix-checksum", "--delete-orphans");
 
             Assert.Equal(new FileInfo(file).Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
             Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));
             Assert.False(File.Exists(Path.Combine(Raid, "stray.dcm")));
-            Assert.Contains("0 missing, 0 wrong size, 0 wrong checksum, 0 corrupt, 0 orphaned files", t.Run("002", "--filesize", "--checksum", "--dicom", "--restore"));
+            Assert.Contains("0 missing, 0 wrong size, 0 wrong checksum, 0 corrupt, 0 orphaned files", t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--filesize", "--checksum", "--dicom", "--restore"));
         }
     }
 }

@@ -74,7 +74,7 @@ namespace ElvaLor.PACS.Tools.Tests
             string output;
             using (Server())
             {
-                output = t.Run("003", "--accession-number", "ACC1") + t.Run("003", "--accession-number", "ACC2");
+                output = t.Run("ElvaLor.PACS.Tools.FixUp.CheckCloud", "--accession-number", "ACC1") + t.Run("ElvaLor.PACS.Tools.FixUp.CheckCloud", "--accession-number", "ACC2");
             }
             Assert.Contains("1.2.3.2_", output);
             Assert.Contains("has incorrect hash.", output);
@@ -86,13 +86,13 @@ namespace ElvaLor.PACS.Tools.Tests
         public void CheckCloudWorksThroughAQueueTable()
         {
             CloudStudy();
-            Assert.Equal("Give --accession-number or --table.", t.Run("003").Trim());
-            Assert.Contains("Illegal table name, must start with Validation.dbo.", t.Run("003", "--table", "DicomWebDB.dbo.Queue"));
-            Assert.Contains("Created empty table Validation.dbo.CloudQueue", t.Run("003", "--table", "Validation.dbo.CloudQueue"));
+            Assert.Equal("Give --accession-number or --table.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckCloud").Trim());
+            Assert.Contains("Illegal table name, must start with Validation.dbo.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckCloud", "--table", "DicomWebDB.dbo.Queue"));
+            Assert.Contains("Created empty table Validation.dbo.CloudQueue", t.Run("ElvaLor.PACS.Tools.FixUp.CheckCloud", "--table", "Validation.dbo.CloudQueue"));
             t.ExecOn(".", "Validation", "insert into CloudQueue (StudyKey) values (1), (2), (3)");
             using (Server())
             {
-                Assert.Contains("Checked 3 studies, done.", t.Run("003", "--table", "Validation.dbo.CloudQueue"));
+                Assert.Contains("Checked 3 studies, done.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckCloud", "--table", "Validation.dbo.CloudQueue"));
             }
             Assert.Equal(2, Convert.ToInt32(t.ScalarOn(".", "Validation", "select Status from CloudQueue where StudyKey = 1")));
             Assert.Equal(1, Convert.ToInt32(t.ScalarOn(".", "Validation", "select Status from CloudQueue where StudyKey = 2")));

@@ -16,8 +16,8 @@ namespace ElvaLor.PACS.Tools.Tests
             string output, repaired;
             using (new PacsServerProcess(t))
             {
-                output = t.Run("004", "--db", ".", "--web-client-enabled");
-                repaired = t.Run("004", "--repair-mode", "1");
+                output = t.Run("ElvaLor.PACS.Tools.FixUp.CheckConfig", "--db", ".", "--web-client-enabled");
+                repaired = t.Run("ElvaLor.PACS.Tools.FixUp.CheckConfig", "--repair-mode", "1");
             }
 
             Assert.Contains("| localhost ", output);
@@ -28,7 +28,7 @@ namespace ElvaLor.PACS.Tools.Tests
             Assert.Contains("Render servers set to: localhost", repaired);
             Assert.Equal("localhost", t.Scalar("select Value from DicomWebConfig where Domain = 'RenderServer' and Name = 'Servers'"));
 
-            Assert.Contains("No render server answers; RenderServer/Servers left as it is.", t.Run("004", "--repair-mode", "1"));
+            Assert.Contains("No render server answers; RenderServer/Servers left as it is.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckConfig", "--repair-mode", "1"));
             Assert.Equal("localhost", t.Scalar("select Value from DicomWebConfig where Domain = 'RenderServer' and Name = 'Servers'"));
         }
 
@@ -39,7 +39,7 @@ namespace ElvaLor.PACS.Tools.Tests
             string agree;
             using (new PacsServerProcess(t))
             {
-                agree = t.Run("004");
+                agree = t.Run("ElvaLor.PACS.Tools.FixUp.CheckConfig");
             }
             Assert.Contains("All render servers agree.", agree);
 
@@ -47,7 +47,7 @@ namespace ElvaLor.PACS.Tools.Tests
             using (new PacsServerProcess(t))
             using (new PacsServerProcess(t, "--Urls=http://localhost:8189", "--RenderServer:ServerVersion=7.3.0.0"))
             {
-                Assert.Contains("has version 7.", t.Run("004"));
+                Assert.Contains("has version 7.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckConfig"));
             }
         }
     }

@@ -62,7 +62,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec("insert into Image (SeriesKey, StudyKey, SOPInstanceUID, FilePath, Suffix, VolumeID, DataSource, FileSizeKB) values (2, 1, '1.2.3.2.1', '2024\\\\1', 'dcm', 1, 'MOD', 1)");
             DicomFiles.Write(Online("2024/1", "1.2.3.2.1"), "Doe^Jane", "OTHER", "1.2.3", "1.2.3.2.1");
 
-            string output = t.Run("005", "--uid", "1.2.3");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag", "--uid", "1.2.3");
 
             Assert.Contains("1.2.3.1\n", output);
             Assert.Contains("1.2.3.2\\Patient ID\\P1\\OTHER", output);
@@ -76,10 +76,10 @@ namespace ElvaLor.PACS.Tools.Tests
             int bad = AddStudy("1.2.11", "P2", "A2", "P2", "WRONG");
             int corrupt = AddStudy("1.2.12", "P3", "A3", null, null);
             int archived = AddStudy("1.2.13", "P4", "A4", "P4", "A4", archived: true);
-            Assert.Contains("Creating table Validation.dbo.CheckStudy.", t.Run("005"));
+            Assert.Contains("Creating table Validation.dbo.CheckStudy.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag"));
             t.ExecOn(".", "Validation", "insert into CheckStudy (StudyKey) values (@p0), (@p1), (@p2), (@p3)", ok, bad, corrupt, archived);
 
-            t.Run("005", "--db", ".");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag", "--db", ".");
 
             Assert.Equal("OK", Status(ok));
             Assert.Equal("BAD", Status(bad));
@@ -92,11 +92,11 @@ namespace ElvaLor.PACS.Tools.Tests
         public void VerifyListsBadImages()
         {
             Volumes();
-            t.Run("005");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag");
             int bad = AddStudy("1.2.11", "P2", "A2", "P2", "WRONG");
             t.ExecOn(".", "Validation", "insert into CheckStudy (StudyKey) values (@p0)", bad);
 
-            t.Run("005", "--verify");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag", "--verify");
 
             Assert.Equal("BAD", Status(bad));
             Assert.Equal("B", t.ScalarOn(".", "Validation", "select Status from CheckStudyBadImage where SOPInstanceUID = '1.2.11.1.1'"));
@@ -106,12 +106,12 @@ namespace ElvaLor.PACS.Tools.Tests
         public void CheckStudyDateTimeTakesAnEarlierDateFromTheFile()
         {
             Volumes();
-            t.Run("005");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag");
             int earlier = AddStudy("1.2.20", "P1", "A1", "P1", "A1", fileDate: "20240105", fileTime: "101500");
             int later = AddStudy("1.2.21", "P2", "A2", "P2", "A2", fileDate: "20240111", fileTime: "080000");
             t.ExecOn(".", "Validation", "insert into CheckStudy (StudyKey) values (@p0), (@p1)", earlier, later);
 
-            t.Run("005", "--check-study-date-time");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag", "--check-study-date-time");
 
             Assert.Equal("TIME_FIXED", Status(earlier));
             Assert.Equal(20240105, t.Count("select StudyDate from Study where StudyKey = @p0", earlier));

@@ -24,15 +24,15 @@ namespace ElvaLor.PACS.Tools.Tests
         public void CheckDicomTagsDeleteModeDeletesBadStudiesThroughWsStore()
         {
             Studies("1.1", "1.2");
-            t.Run("005");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag");
             t.ExecOn(".", "Validation", "insert into CheckStudy (StudyKey, Status) values (1, 'BAD'), (2, 'OK'), (7, 'BAD')");
             using (new PacsServerProcess(t))
             {
-                Assert.Contains("Found 2 studies with status 'BAD'.", t.Run("005", "--delete-mode"));
+                Assert.Contains("Found 2 studies with status 'BAD'.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag", "--delete-mode"));
                 // a server before 7.1.1.2 gets the older request shape
                 t.Exec("insert into DicomWebConfig (Domain, Name, Value) values ('Common', 'Version', '7.1.11.0')");
                 t.ExecOn(".", "Validation", "update CheckStudy set Status = 'BAD' where StudyKey = 2");
-                t.Run("005", "--delete-mode");
+                t.Run("ElvaLor.PACS.Tools.FixUp.CheckDicomTag", "--delete-mode");
             }
             Assert.Equal("DELETED", t.ScalarOn(".", "Validation", "select Status from CheckStudy where StudyKey = 2"));
             Assert.Equal("DELETED", t.ScalarOn(".", "Validation", "select Status from CheckStudy where StudyKey = 1"));

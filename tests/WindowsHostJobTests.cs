@@ -51,7 +51,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec("insert into Volume (VolumeID, FileName, Insertion) values (2, 'lost.exm', @p0)", Old);
             Directory.CreateDirectory(Path.Combine(t.Dir, "unc", "vs2", "vol"));
 
-            string output = t.Run("006", "--db", ".", "--verify");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot", "--db", ".", "--verify");
 
             Assert.Contains("File corrupt.exm is corrupt.", output);
             Assert.Contains("File " + @"\\vs1\vol\new.exm too new, keeping it.", output);
@@ -70,11 +70,11 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             FillVolumes();
 
-            Assert.Contains("Found 2 orphaned files that are not registered in database.", t.Run("006", "--dryrun"));
+            Assert.Contains("Found 2 orphaned files that are not registered in database.", t.Run("ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot", "--dryrun"));
             Assert.True(System.IO.File.Exists(Path.Combine(VolumeRoot, "orphan.exm")));
             Assert.Equal(5, t.Count("select count(*) from Volume"));
 
-            t.Run("006", "--delete");
+            t.Run("ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot", "--delete");
             Assert.False(System.IO.File.Exists(Path.Combine(VolumeRoot, "orphan.exm")));
             Assert.False(Directory.Exists(Path.Combine(VolumeRoot, "orphaned")));
         }

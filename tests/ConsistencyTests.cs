@@ -71,7 +71,7 @@ insert into UserShare (KeyType, [Key], Type, ID) values
             Fill("a");
             t.ExecOn("b", "DicomWebDB", "insert into UserEntries (Login) values ('admin'); insert into Tag (TagName, UserID, TagGUID, Timestamp) values ('Good', 1, '00000000-0000-0000-0000-0000000000c1', " + D + ")");
 
-            string output = t.Run("008", "--db", "a", "--db", "sa:pw@b", "--analyze");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a", "--db", "sa:pw@b", "--analyze");
 
             Assert.Contains("Found 18 inconsistencies", output);
             foreach (var kind in Kinds) Assert.Contains(kind, output);
@@ -80,7 +80,7 @@ insert into UserShare (KeyType, [Key], Type, ID) values
             Assert.Equal(7, Rows("Tag"));
             Assert.Equal(6, Rows("TagAssignment"));
             Assert.Equal(5, Rows("UserShare"));
-            Assert.Contains("Found 18 inconsistencies", t.Run("008", "--db", "a"));
+            Assert.Contains("Found 18 inconsistencies", t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a"));
         }
 
         [Fact]
@@ -88,12 +88,12 @@ insert into UserShare (KeyType, [Key], Type, ID) values
         {
             Fill("a");
 
-            t.Run("008", "--db", "a", "--auto-delete");
+            t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a", "--auto-delete");
 
             Assert.Equal(1, Rows("TagAssignment where StudyKey = 1 and TagKey = 1"));
             Assert.Equal(0, Rows("Tag where UserID = 99 or MeetingKey = 999"));
             Assert.Equal(1, Rows("UserShare"));
-            Assert.Contains("Found 0 inconsistencies", t.Run("008", "--db", "a", "--analyze"));
+            Assert.Contains("Found 0 inconsistencies", t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a", "--analyze"));
         }
 
         [Fact]
@@ -101,7 +101,7 @@ insert into UserShare (KeyType, [Key], Type, ID) values
         {
             Fill("a");
 
-            t.Run("008", "--db", "a", "--auto-preserve", "doc", "Radiology");
+            t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a", "--auto-preserve", "doc", "Radiology");
 
             Assert.Equal(1, Rows("Tag where TagName = 'Lost' and UserID = 2"));
             Assert.Equal(1, Rows("Tag where TagName = 'Same'"));
@@ -109,7 +109,7 @@ insert into UserShare (KeyType, [Key], Type, ID) values
             Assert.Equal(1, Rows("UserShare where Type = 'D' and ID = 1"));
             Assert.Equal(1, Rows("TagAssignment where Creator = 2 and TagKey = 5"));
             Assert.Equal(1, Rows("TagOffline where Creator = 2 and TagKey = 5"));
-            string after = t.Run("008", "--db", "a", "--analyze");
+            string after = t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a", "--analyze");
             // what is left has no Preserve solution (missing studies and tags, duplicate assignments)
             Assert.DoesNotContain("orphaned", after);
             Assert.DoesNotContain("Tag with", after);
@@ -123,7 +123,7 @@ insert into UserShare (KeyType, [Key], Type, ID) values
         {
             Fill("a");
 
-            string output = t.Run("008", "--db", "a", "--auto-preserve", "nobody", "Radiology");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--db", "a", "--auto-preserve", "nobody", "Radiology");
 
             Assert.Contains("Performing auto preserve on: a", output);
             Assert.Contains("UNKNOWN user name!", output);
@@ -136,7 +136,7 @@ insert into UserShare (KeyType, [Key], Type, ID) values
             Fill("a");
 
             // first finding (orphaned tag Lost): solution 1 deletes it; the next one is skipped, then cancel
-            string output = t.RunWithInput("008", "1\ns\nc\n", "--db", "a", "--interactive");
+            string output = t.RunWithInput("ElvaLor.PACS.Tools.FixUp.Consistency", "1\ns\nc\n", "--db", "a", "--interactive");
 
             Assert.Contains("Skipping...", output);
             Assert.Contains("Cancelling...", output);
@@ -147,8 +147,8 @@ insert into UserShare (KeyType, [Key], Type, ID) values
         [Fact]
         public void HelpPrintsTheUsage()
         {
-            Assert.Contains("--auto-preserve <login> <department>", t.Run("008", "--help"));
-            Assert.Contains("Missing user login and department", t.Run("008", "--auto-preserve", "doc"));
+            Assert.Contains("--auto-preserve <login> <department>", t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--help"));
+            Assert.Contains("Missing user login and department", t.Run("ElvaLor.PACS.Tools.FixUp.Consistency", "--auto-preserve", "doc"));
         }
     }
 }

@@ -48,8 +48,8 @@ namespace ElvaLor.PACS.Tools.Tests
             string output;
             using (new PacsServerProcess(t))
             {
-                output = t.Run("010", "--num-studies", "3", "--num-iter", "1", "--query-mode", "15", "--user", "test", "--password", "test");
-                Assert.Contains("(code 1)", t.Run("010", "--num-studies", "1", "--num-iter", "1", "--query-mode", "9", "--password", "wrong"));
+                output = t.Run("ElvaLor.PACS.Tools.FixUp.DatabaseQuery", "--num-studies", "3", "--num-iter", "1", "--query-mode", "15", "--user", "test", "--password", "test");
+                Assert.Contains("(code 1)", t.Run("ElvaLor.PACS.Tools.FixUp.DatabaseQuery", "--num-studies", "1", "--num-iter", "1", "--query-mode", "9", "--password", "wrong"));
             }
             Assert.Contains("Found 3 studies in database.", output);
             Assert.Contains("Run 1:  GetStudy", output);

@@ -101,13 +101,13 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             FillImages(host);
 
-            string output = t.Run("011", "--db", ".");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.FindOrphans", "--db", ".");
             Assert.Contains("1.2.3.1_old overwritten", output);
             Assert.Contains("9.9.9_dcm unknown", output);
             Assert.Contains("Found 2 orphans (1 unknown, 1 overwritten)", output);
             Assert.Equal(4, Directory.GetFiles(StudyFolder).Length);
 
-            Assert.Contains("Deleted 2 orphans (1 unknown, 1 overwritten)", t.Run("011", "--delete-orphans"));
+            Assert.Contains("Deleted 2 orphans (1 unknown, 1 overwritten)", t.Run("ElvaLor.PACS.Tools.FixUp.FindOrphans", "--delete-orphans"));
             var left = Array.ConvertAll(Directory.GetFiles(StudyFolder), Path.GetFileName);
             Array.Sort(left);
             Assert.Equal(new[] { "1.2.3.1_dcm", "1.2.3.1_j2k" }, left);

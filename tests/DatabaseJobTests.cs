@@ -109,7 +109,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.ExecOn(".", "DicomWebTrace", "insert into EventDescription (EventTypeID, Description, ContentFormat, Version) values (2009, 'QA Report', 'Host ContentName Attr Value 2', 1)");
             t.ExecOn(".", "DicomWebTrace", "insert into Event (EventTypeID, Content, Version, TimeStamp) values (2009, 'Host1 Report', 1, '2024-03-07 10:00:00')");
 
-            string output = t.Run("012", "--server", ".");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.FixAuditTrails", "--server", ".");
 
             Assert.Contains("Database contains 1 events of ID 1006 with wrong argument count", output);
             Assert.Contains("Fixing audit trails done - updated 2 events in total", output);
@@ -123,7 +123,7 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             AddAuditEvents();
 
-            string output = t.Run("012", "--check-only");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.FixAuditTrails", "--check-only");
 
             Assert.Contains("Checking audit trails done - 2 events would have been updated in total", output);
             Assert.Equal("no protocol 1.2.3", t.ScalarOn(".", "DicomWebTrace", "select Content from Event where ID = 1"));

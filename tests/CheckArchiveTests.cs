@@ -85,7 +85,7 @@ namespace ElvaLor.PACS.Tools.Tests
 
             t.Run("ElvaLor.PACS.Tools.FixUp.CheckArchive", "--filesize", "--dicom", "--compress");
             Assert.Equal("WRONG SIZE", Status(1));
-            t.Run("013", "--fix-checksum", "--delete-orphans");
+            t.Run("ElvaLor.PACS.Tools.Fixup.FixCorruptArchive", "--fix-checksum", "--delete-orphans");
 
             Assert.Equal(new FileInfo(file).Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings"));
             Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from BadImages"));

@@ -69,11 +69,11 @@ namespace ElvaLor.PACS.Tools.Tests
             // locator 99 has no mapping row: it is skipped and the rest are still fixed
             t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (99, 'CHECKSUM'), (@p0, 'WRONG SIZE'), (@p1, 'CHECKSUM'), (@p2, 'WRONG SIZE')", locator, noOnline, differs);
 
-            t.Run("013", "--fix-checksum", "--dryrun");
+            t.Run("ElvaLor.PACS.Tools.Fixup.FixCorruptArchive", "--fix-checksum", "--dryrun");
             Assert.Equal(3, t.Count("select count(*) from DicomWebArchive.dbo.JBFileMappings where FileSizeInByte = 1"));
             Assert.Equal(4, t.Count("select count(*) from Validation.dbo.BadImages where Fixed is null"));
 
-            t.Run("013", "--fix-checksum");
+            t.Run("ElvaLor.PACS.Tools.Fixup.FixCorruptArchive", "--fix-checksum");
 
             byte[] content = File.ReadAllBytes(Path.Combine(Raid, "1.2.3.1.1.dcm"));
             Assert.Equal((long)content.Length, t.ScalarOn(".", "DicomWebArchive", "select FileSizeInByte from JBFileMappings where FileMappingID = @p0", locator));
@@ -93,7 +93,7 @@ namespace ElvaLor.PACS.Tools.Tests
             File.WriteAllText(Path.Combine(Raid, "orphan.dcm"), "x");
             t.ExecOn(".", "Validation", "insert into ArchiveOrphaned (RaidDirID, FileName) values (1, 'orphan.dcm'), (1, 'gone.dcm')");
 
-            t.Run("013", "--delete-orphans");
+            t.Run("ElvaLor.PACS.Tools.Fixup.FixCorruptArchive", "--delete-orphans");
 
             Assert.False(File.Exists(Path.Combine(Raid, "orphan.dcm")));
             Assert.Equal(1, t.ScalarOn(".", "Validation", "select Fixed from ArchiveOrphaned where FileName = 'orphan.dcm'"));
@@ -109,7 +109,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec("delete from Image where ArchiveLocator = @p0", deleted);
             t.ExecOn(".", "Validation", "insert into BadImages (ArchiveLocator, Status) values (@p0, 'DELETED'), (@p1, 'MISSING')", deleted, missing);
 
-            t.Run("013", "--remove-deleted", "--delete-missing");
+            t.Run("ElvaLor.PACS.Tools.Fixup.FixCorruptArchive", "--remove-deleted", "--delete-missing");
 
             Assert.Equal(0, Convert.ToInt32(t.ScalarOn(".", "DicomWebArchive", "select count(*) from JBFileMappings")));
             Assert.Equal(0, t.Count("select count(*) from Image"));

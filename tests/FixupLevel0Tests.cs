@@ -36,7 +36,7 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             Fill();
 
-            string output = t.Run("014", "--db", ".");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.Level0", "--db", ".");
 
             Assert.Contains("File with SOPInstanceUID 9.9 not in database.", output);
             Assert.Contains("File with SOPInstanceUID 1.3 not yet archived", output);
@@ -54,11 +54,11 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             Fill();
 
-            Assert.Contains("4 files checked, 1 unknown, 2 orphaned", t.Run("014", "--dryrun"));
+            Assert.Contains("4 files checked, 1 unknown, 2 orphaned", t.Run("ElvaLor.PACS.Tools.FixUp.Level0", "--dryrun"));
             Assert.Equal(4, Directory.GetFiles(Level0).Length);
             Assert.Equal(2, t.Count("select count(*) from ImageCompressionLevel"));
 
-            Assert.Contains("Found 1 orphaned image(s) in ImageCompressionLevel table, deleting...", t.Run("014", "--delete"));
+            Assert.Contains("Found 1 orphaned image(s) in ImageCompressionLevel table, deleting...", t.Run("ElvaLor.PACS.Tools.FixUp.Level0", "--delete"));
             Assert.False(File.Exists(Path.Combine(Level0, "1.1_dcm")));
             Assert.False(Directory.Exists(Path.Combine(Level0, "orphaned")));
             Assert.Equal(0, t.Count("select count(*) from ImageCompressionLevel where SOPInstanceKey = 4"));

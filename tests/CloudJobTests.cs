@@ -34,7 +34,7 @@ namespace ElvaLor.PACS.Tools.Tests
             string output;
             using (Server())
             {
-                output = t.Run("015", "--suid", "1.2.3", "--db", ".");
+                output = t.Run("ElvaLor.PACS.Tools.FixUp.Migrate", "--suid", "1.2.3", "--db", ".");
             }
 
             Assert.Contains("Copied 2 images to gs://bucket1/images", output);

@@ -16,7 +16,7 @@ namespace ElvaLor.PACS.Tools.Tests
             foreach (int date in new[] { 20240101, 20240105, 20240110, 20240301 })
                 t.Exec("insert into Study (PatientKey, StudyInstanceUID, StudyDate) values (1, @p0, @p1)", "1.2." + date, date);
 
-            string output = t.Run("016", "--db", ".", "--start-date", "20240101", "--stop-date", "20240131", "--max-num-series", "2");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.Prefetch", "--db", ".", "--start-date", "20240101", "--stop-date", "20240131", "--max-num-series", "2");
 
             Assert.Contains("Inserting prefetch jobs for 2 studies.", output);
             Assert.Equal(2, t.Count("select count(*) from Job where Type = 'PF' and Status = 'N'"));

@@ -83,11 +83,11 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec("insert into Image (StudyKey) values (1), (1), (2), (2), (3)");
             t.Exec("insert into ExStorageCommit (SOPInstanceKey, State) values (1, 2), (2, 2), (3, 2), (4, 1), (5, 2)");
 
-            string output = t.Run("017", "--before-patient-insertion-date", "2020-03-15", "--dryrun");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.PruneArchive", "--before-patient-insertion-date", "2020-03-15", "--dryrun");
 
             Assert.Contains("1 studies with a total of 2 images would be deleted!", output);
             Assert.Equal(3, t.Count("select count(*) from Study"));
-            Assert.Contains("Invalid date", t.Run("017", "--before-patient-insertion-date", "15.03.2020", "--dryrun"));
+            Assert.Contains("Invalid date", t.Run("ElvaLor.PACS.Tools.FixUp.PruneArchive", "--before-patient-insertion-date", "15.03.2020", "--dryrun"));
         }
 
         void AddAuditEvents()

@@ -65,7 +65,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec("insert into ExStorageCommit (SOPInstanceKey, State) values (1, 2), (2, 2)");
             using (var server = new PacsServerProcess(t))
             {
-                string output = t.Run("017", "--before-patient-insertion-date", "2020-01-01");
+                string output = t.Run("ElvaLor.PACS.Tools.FixUp.PruneArchive", "--before-patient-insertion-date", "2020-01-01");
                 Assert.Contains("Deleted 2 of 2 studies", output);
                 Assert.True(server.Printed("DELETE /ext/data.svc/studies/1.1?trash=0"));
 
@@ -73,7 +73,7 @@ namespace ElvaLor.PACS.Tools.Tests
                 t.Exec("insert into Study (PatientKey, StudyInstanceUID, ImageCount) values (2, '2.1', 1)");
                 t.Exec("insert into Image (StudyKey, SOPInstanceUID) values ((select max(StudyKey) from Study), '2.1.1.1')");
                 t.Exec("insert into ExStorageCommit (SOPInstanceKey, State) values ((select max(SOPInstanceKey) from Image), 2)");
-                t.Run("017", "--before-patient-insertion-date", "2020-01-01", "--keep-in-trash");
+                t.Run("ElvaLor.PACS.Tools.FixUp.PruneArchive", "--before-patient-insertion-date", "2020-01-01", "--keep-in-trash");
                 Assert.True(server.Printed("DELETE /ext/data.svc/studies/2.1"));
             }
             Assert.Equal(0, t.Count("select count(*) from Study"));

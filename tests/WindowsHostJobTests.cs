@@ -119,7 +119,7 @@ namespace ElvaLor.PACS.Tools.Tests
             t.Exec("insert into Patient (PatientID) values ('P1'), ('P2')");
             t.Exec("insert into Study (PatientKey, AccessionNumber) values (1, 'A1'), (1, 'A2'), (2, 'A1'), (2, null)");
 
-            Assert.Contains("No duplicate SUIDs found in 4 studies", t.Run("018", "--db", "."));
+            Assert.Contains("No duplicate SUIDs found in 4 studies", t.Run("ElvaLor.PACS.Tools.FixUp.SUIDTest", "--db", "."));
         }
     }
 }

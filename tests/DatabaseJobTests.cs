@@ -35,9 +35,9 @@ namespace ElvaLor.PACS.Tools.Tests
         [Fact]
         public void UpdateFilesRestartCreatesThenEmptiesThePatchStudyQueue()
         {
-            Assert.Contains("Done.", t.Run("019", "--restart"));
+            Assert.Contains("Done.", t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles", "--restart"));
             t.ExecOn(".", "Validation", "insert into PatchStudy (StudyKey, Status) values (5, 1)");
-            t.Run("019", "--restart");
+            t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles", "--restart");
             Assert.Equal(0, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from PatchStudy")));
         }
 
@@ -45,13 +45,13 @@ namespace ElvaLor.PACS.Tools.Tests
         public void UpdateFilesQueuesTagRewriteJobsForQueuedStudies()
         {
             AddStudyWithImages("1.2.3", 3);
-            t.Run("019", "--restart");
+            t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles", "--restart");
             t.ExecOn(".", "Validation", "insert into PatchStudy (StudyKey) values (1)");
 
-            Assert.Contains("No tags to be updated.", t.Run("019"));
+            Assert.Contains("No tags to be updated.", t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles"));
             Assert.Equal(0, Convert.ToInt32(t.ScalarOn(".", "Validation", "select count(*) from PatchStudy where Status = 1")));
 
-            string output = t.Run("019", "--tags-to-update", "3", "--max", "10");
+            string output = t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles", "--tags-to-update", "3", "--max", "10");
             Assert.Contains("Found 1 study to update.", output);
             Assert.Equal(1, t.Count("select count(*) from Job where Type = 'OMA' and PendingObjectCount = 3 and XML like '%Doe^John%'"));
             Assert.Equal(3, t.Count("select count(*) from ObjectManipJob O join Job J on O.JobID = J.JobID"));
@@ -63,10 +63,10 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             AddStudyWithImages("1.2.4", 2);
             t.Exec("create table QA (QAKey int identity(1,1) not null primary key, PreQAKey int, Content nvarchar(max))");
-            t.Run("019", "--restart");
+            t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles", "--restart");
             t.ExecOn(".", "Validation", "insert into PatchStudy (StudyKey) values (1)");
 
-            t.Run("019", "--tags-to-update", "1");
+            t.Run("ElvaLor.PACS.Tools.FixUp.UpdateFiles", "--tags-to-update", "1");
 
             Assert.Equal(1, t.Count("select count(*) from QA where PreQAKey is null and Content like '%Doe^John%'"));
             Assert.Equal(2, t.Count("select count(*) from Image I join QA Q on I.QAKey = Q.QAKey"));

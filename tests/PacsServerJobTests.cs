@@ -84,13 +84,13 @@ namespace ElvaLor.PACS.Tools.Tests
         {
             Studies("1.1", "1.2", "1.3", "1.4");
             t.Exec("update Study set AccessionNumber = 'SAME' where StudyKey in (2, 3)");
-            Assert.Contains("Initializing table Validation.dbo.UpdateSUID.", t.Run("020"));
+            Assert.Contains("Initializing table Validation.dbo.UpdateSUID.", t.Run("ElvaLor.PACS.Tools.FixUp.UpdateSUIDs"));
             // 1: new UID -> Edit; 2: UID of study 3, same accession -> Move; 4: UID of study 1, other accession -> refused
             t.ExecOn(".", "Validation", "insert into UpdateSUID (StudyKey, NewSUID) values (1, '9.9'), (2, '1.3'), (4, '1.1')");
             string output;
             using (new PacsServerProcess(t))
             {
-                output = t.Run("020", "--db", ".", "--max", "10");
+                output = t.Run("ElvaLor.PACS.Tools.FixUp.UpdateSUIDs", "--db", ".", "--max", "10");
             }
             Assert.Contains("Found 3 studies to update.", output);
             Assert.Equal(1, Convert.ToInt32(t.ScalarOn(".", "Validation", "select Status from UpdateSUID where StudyKey = 1")));

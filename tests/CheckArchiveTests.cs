@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>002 CheckArchive: archive files against DicomWebArchive, findings for 013 FixCorruptArchive.</summary>
+    /// <summary>CheckArchive: archive files against DicomWebArchive, findings for FixCorruptArchive.</summary>
     public class CheckArchiveTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

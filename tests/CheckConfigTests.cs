@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>004 CheckConfig against the render servers' /status on the PACS server stand-in.</summary>
+    /// <summary>CheckConfig against the render servers' /status on the PACS server stand-in.</summary>
     public class CheckConfigTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

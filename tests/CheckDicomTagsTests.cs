@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>005 CheckDicomTags: DICOM headers of online (\\host\share) and archived files against the database.</summary>
+    /// <summary>CheckDicomTags: DICOM headers of online (\\host\share) and archived files against the database.</summary>
     public class CheckDicomTagsTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>Cloud jobs against the storage stand-in in the PACS server: 015 Migrate and 003 CheckCloud.</summary>
+    /// <summary>Cloud jobs against the storage stand-in in the PACS server: Migrate and CheckCloud.</summary>
     public class CloudJobTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

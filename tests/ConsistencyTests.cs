@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>008 meetings-and-labels consistency: every mode on stand-in DicomWebDB databases.</summary>
+    /// <summary>Meetings-and-labels consistency: every mode on stand-in DicomWebDB databases.</summary>
     public class ConsistencyTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

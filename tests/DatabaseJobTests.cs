@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>Jobs that need only the databases: 016 Prefetch, 017 PruneArchive --dryrun, 019 UpdateFiles, 012 FixAuditTrails, 001 AutoRouting.</summary>
+    /// <summary>Jobs that need only the databases: Prefetch, PruneArchive --dryrun, UpdateFiles, FixAuditTrails, AutoRouting.</summary>
     public class DatabaseJobTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

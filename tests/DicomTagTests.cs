@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>007 DWTagRW on the DICOM toolkit stand-in: reading and changing tags of Part 10 files.</summary>
+    /// <summary>DWTagRW on the DICOM toolkit stand-in: reading and changing tags of Part 10 files.</summary>
     public class DicomTagTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "dicom-" + Guid.NewGuid().ToString("N"));

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>013 FixCorruptArchive on BadImages and ArchiveOrphaned rows in Validation.</summary>
+    /// <summary>FixCorruptArchive on BadImages and ArchiveOrphaned rows in Validation.</summary>
     public class FixCorruptArchiveTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

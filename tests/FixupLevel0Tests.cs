@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>014 FixupLevel0: level-0 files of archived or routed images and orphaned ImageCompressionLevel rows.</summary>
+    /// <summary>FixupLevel0: level-0 files of archived or routed images and orphaned ImageCompressionLevel rows.</summary>
     public class FixupLevel0Tests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>Jobs that call the PACS server stand-in: 005 --delete-mode, 010 DatabaseQuery, 017 PruneArchive, 020 UpdateSUIDs.</summary>
+    /// <summary>Jobs that call the PACS server stand-in: CheckDicomTag --delete-mode, DatabaseQuery, PruneArchive, UpdateSUIDs.</summary>
     public class PacsServerJobTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

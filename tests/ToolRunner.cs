@@ -29,12 +29,12 @@ namespace ElvaLor.PACS.Tools.Tests
             return d.FullName;
         }
 
-        /// <summary>Starts the program of the given folder (e.g. "ElvaLor.PACS.Tools.FixUp.Prefetch", or "016" for a part not yet moved) with the given options.</summary>
+        /// <summary>Starts the program of the given folder (e.g. "ElvaLor.PACS.Tools.FixUp.Prefetch") with the given options.</summary>
         public string Run(string folder, params string[] args) => RunWithInput(folder, null, args);
 
         public string RunWithInput(string folder, string input, params string[] args)
         {
-            string dir = Directory.Exists(Path.Combine(Root, folder)) ? Path.Combine(Root, folder) : Directory.GetDirectories(Root, folder + "_*").Single();
+            string dir = Path.Combine(Root, folder);
             string name = Path.GetFileNameWithoutExtension(Directory.GetFiles(dir, "*.csproj").Single());
             string config = AppContext.BaseDirectory.Contains(Path.DirectorySeparatorChar + "Release" + Path.DirectorySeparatorChar) ? "Release" : "Debug";
             var psi = new ProcessStartInfo("dotnet") { WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ElvaLor.PACS.Tools.Tests
 {
-    /// <summary>Jobs on the Windows host stand-ins: 006 CheckVolumeRoot, 011 FindOrphans, 018 SUIDTest.</summary>
+    /// <summary>Jobs on the Windows host stand-ins: CheckVolumeRoot, FindOrphans, SUIDTest.</summary>
     public class WindowsHostJobTests : IDisposable
     {
         readonly ToolRunner t = new ToolRunner();

@@ -92,10 +92,10 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckConfig
                 if( mHeaders[i].Item2 )
                 {
                     // Center align
-                    int rhsIndents = (headerLengths[i] - value.Length) / 2;
+                    int leftIndent = (headerLengths[i] - value.Length) / 2;
                     // Any odd leftover space ends up on the right. For example, in a width of 7
                     // with a 4-character value, 1 space goes left and 2 go right.
-                    value = value.PadLeft(value.Length + rhsIndents).PadRight(headerLengths[i]);
+                    value = value.PadLeft(value.Length + leftIndent).PadRight(headerLengths[i]);
                     sb.Append(value);
 
                 }

@@ -1,5 +1,4 @@
 using System;
-using ElvaLor.PACS.Tools.FixUp.CheckConfig;
 
 namespace ElvaLor.PACS.Tools.FixUp.CheckConfig
 {

@@ -58,7 +58,7 @@ end", mDB);
         /// <summary>
         /// Check DICOM tags for a single study
         /// </summary>
-        private void checkDicomTags2(String StudyInstanceUID)
+        private void checkDicomTagsOfStudy(String StudyInstanceUID)
         {
             DWTagRW dwTagRW = new DWTagRW();
             SqlCommand cmd = new SqlCommand(
@@ -190,12 +190,12 @@ order by C.StudyKey desc", mDB);
                             // Only the part of the name before the first '^' is compared. For
                             // example, "SMITH^JOHN" becomes "SMITH". readAndCompare cuts the file
                             // value the same way, so both sides must change together.
-                            int indexOfCarot = dbEntry.patientName.IndexOf('^');
+                            int indexOfCaret = dbEntry.patientName.IndexOf('^');
                             // A '^' at position 0 is left in place, so the name is not cut down to
                             // an empty string.
-                            if (indexOfCarot > 0)
+                            if (indexOfCaret > 0)
                             {
-                                dbEntry.patientName = dbEntry.patientName.Substring(0, indexOfCarot);
+                                dbEntry.patientName = dbEntry.patientName.Substring(0, indexOfCaret);
                             }
                             entries.Add(dbEntry);
                         }
@@ -566,15 +566,15 @@ order by C.StudyKey desc", mDB);
             {
                 throw new System.ApplicationException("DWTagRW.Open() failed");
             }
-            bool isDefault;
+            bool found;
             string accession, patientName, patientID, studyInstance;
             // Closed also when a read throws, before the caller drops the reader.
             try
             {
-                accession = mMergeTagRW.GetFirstTagValue(0x0008, 0x0050, out isDefault) ?? string.Empty;
-                patientName = mMergeTagRW.GetFirstTagValue(0x0010, 0x0010, out isDefault) ?? string.Empty;
-                patientID = mMergeTagRW.GetFirstTagValue(0x0010, 0x0020, out isDefault) ?? string.Empty;
-                studyInstance = mMergeTagRW.GetFirstTagValue(0x0020, 0x000D, out isDefault) ?? string.Empty;
+                accession = mMergeTagRW.GetFirstTagValue(0x0008, 0x0050, out found) ?? string.Empty;
+                patientName = mMergeTagRW.GetFirstTagValue(0x0010, 0x0010, out found) ?? string.Empty;
+                patientID = mMergeTagRW.GetFirstTagValue(0x0010, 0x0020, out found) ?? string.Empty;
+                studyInstance = mMergeTagRW.GetFirstTagValue(0x0020, 0x000D, out found) ?? string.Empty;
             }
             finally
             {
@@ -599,10 +599,10 @@ order by C.StudyKey desc", mDB);
                 failEntry.patientID = patientID;
                 ++numFailed;
             }
-            int indexOfCarot = patientName.IndexOf('^');
-            if (indexOfCarot > 0)
+            int indexOfCaret = patientName.IndexOf('^');
+            if (indexOfCaret > 0)
             {
-                patientName = patientName.Substring(0, indexOfCarot);
+                patientName = patientName.Substring(0, indexOfCaret);
             }
             if (!String.Equals(patientName, dbEntry.patientName, StringComparison.OrdinalIgnoreCase))
             {
@@ -616,7 +616,7 @@ order by C.StudyKey desc", mDB);
 
 		protected void deleteInconsistentStudiesPre7112()
 		{
-			wsStorePre7112.wsStoreServiceSoap wwss = new wsStorePre7112.wsStoreServiceSoapClient(wsStorePre7112.wsStoreServiceSoapClient.EndpointConfiguration.wsStoreServiceSoap, "http://localhost:8180/ws/wsStore/wsStore.asmx");
+			wsStorePre7112.wsStoreServiceSoap storeService = new wsStorePre7112.wsStoreServiceSoapClient(wsStorePre7112.wsStoreServiceSoapClient.EndpointConfiguration.wsStoreServiceSoap, "http://localhost:8180/ws/wsStore/wsStore.asmx");
 			// One reusable request holds a single key that is overwritten for each study.
 			wsStorePre7112.dtoDeleteEntitiesRequest request = new wsStorePre7112.dtoDeleteEntitiesRequest();
 			request.EntityKeys = new int[1];
@@ -640,7 +640,7 @@ where Status = 'BAD' order by StudyKey desc", mDB);
                     }
                     request.EntityKeys[0] = reader.GetInt32(0);
                 }
-				wsStorePre7112.dtoDeleteEntitiesResponse response = wwss.DeleteEntity(request);
+				wsStorePre7112.dtoDeleteEntitiesResponse response = storeService.DeleteEntity(request);
 				string status = response.GeneralSuccess ? "DELETED" : "FAILED";
 				if (!response.GeneralSuccess)
 				{
@@ -662,7 +662,7 @@ where Status = 'BAD' order by StudyKey desc", mDB);
 
 		protected void deleteInconsistentStudies()
 		{
-			wsStore.wsStoreServiceSoap wwss = new wsStore.wsStoreServiceSoapClient(wsStore.wsStoreServiceSoapClient.EndpointConfiguration.wsStoreServiceSoap, "http://localhost:8180/ws/wsStore/wsStore.asmx");
+			wsStore.wsStoreServiceSoap storeService = new wsStore.wsStoreServiceSoapClient(wsStore.wsStoreServiceSoapClient.EndpointConfiguration.wsStoreServiceSoap, "http://localhost:8180/ws/wsStore/wsStore.asmx");
 			wsStore.dtoDeleteEntitiesRequest request = new wsStore.dtoDeleteEntitiesRequest();
 			request.EntityKeys = new long[1];
 			request.EntityKeys[0] = 0;
@@ -685,7 +685,7 @@ where Status = 'BAD' order by StudyKey desc", mDB);
                     // versions use.
                     request.EntityKeys[0] = reader.GetInt32(0);
                 }
-				wsStore.dtoDeleteEntitiesResponse response = wwss.DeleteEntity(request);
+				wsStore.dtoDeleteEntitiesResponse response = storeService.DeleteEntity(request);
 				string status = response.GeneralSuccess ? "DELETED" : "FAILED";
 				if (!response.GeneralSuccess)
 				{
@@ -781,7 +781,7 @@ where Status = 'BAD' order by StudyKey desc", mDB);
 			// validation tables.
 			if (mStudyInstanceUID != null)
 			{
-				checkDicomTags2(mStudyInstanceUID);
+				checkDicomTagsOfStudy(mStudyInstanceUID);
 				Environment.Exit(0);
 			}
 

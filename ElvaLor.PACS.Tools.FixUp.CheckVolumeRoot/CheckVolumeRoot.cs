@@ -31,7 +31,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
         /// </summary>
         bool post7_1_14;
 
-        #region delete API calls
+        #region file search API calls
 
         /// <summary>
         /// Sequential Unicode layout matching the wide-character find data, so that cFileName
@@ -48,9 +48,9 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
             public uint nFileSizeLow;
             public uint dwReserved0;
             public uint dwReserved1;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
             public string cFileName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_ALTERNATE)]
             public string cAlternate;
         }
         public struct FILETIME
@@ -78,7 +78,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
         [DllImport("libcrc.dll", CharSet = CharSet.Unicode)]
         private static extern int verifyVolumeFile(string FileName);
         public bool Verify = false;
-        #region stub
+        #region construction and options
         TextWriter mLog = Console.Out;
 
         public CheckVolumeRoot(string databaseServer)
@@ -220,7 +220,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
                     // with that root's VolumeId.
                     Dictionary<string, int> volumeFiles = new Dictionary<string, int>();
                     GetVolumeFiles(mVolumeRoots[i], volumeFiles, i);
-                    checkVolumeRootFolder2(volumeRootIds[i], volumeFiles);
+                    checkVolumeRootFolder(volumeRootIds[i], volumeFiles);
                     WriteLine(string.Format("Done with folder {0}.\n", mVolumeRoots[i]));
                 }
             }
@@ -250,10 +250,10 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
             WriteLine(string.Format("Searching volume files in {0}...", folder));
 
             IntPtr INVALID_HANDLE_VALUE = new System.IntPtr(-1);
-            WIN32_FIND_DATA x;
+            WIN32_FIND_DATA findData;
             // Only *.exm files in the top folder are listed. The orphaned subfolder is not
             // searched, so files already moved there are not found again.
-            IntPtr hFile = FindFirstFile(folder + @"\*.exm", out x);
+            IntPtr hFile = FindFirstFile(folder + @"\*.exm", out findData);
             if (hFile == INVALID_HANDLE_VALUE)
             {
                 // ERROR_FILE_NOT_FOUND: the folder holds no volume file, so there is nothing to list.
@@ -266,9 +266,9 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
             {
                 do
                 {
-                    if ((x.dwFileAttributes & FileAttributes.Directory) == 0) // get files only
+                    if ((findData.dwFileAttributes & FileAttributes.Directory) == 0) // get files only
                     {
-                        string filename = x.cFileName;
+                        string filename = findData.cFileName;
 
                         try
                         {
@@ -282,7 +282,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
                         }
                     }
                 }
-                while (FindNextFile(hFile, out x));
+                while (FindNextFile(hFile, out findData));
             }
             finally
             {
@@ -357,7 +357,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
 
         // for all files in the volume root folder, ensure a database record exists.
         // if a file is not registered in database, delete it if it is older than 10 minutes (give server a chance to register new files first)
-        void checkVolumeRootFolder2(int volumeRootId, Dictionary<string, int> dict)
+        void checkVolumeRootFolder(int volumeRootId, Dictionary<string, int> dict)
         {
             WriteLine(string.Format("Found {0} file(s), checking database...", dict.Count));
 
@@ -374,7 +374,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
             mNumMissing = 0;
             mNumDeleted = 0;
             mNumCorrupt = 0;
-            int j = 0;
+            int numChecked = 0;
             int nextKey = 0;
             int volumeIdx = 0;
             bool found = true;
@@ -407,11 +407,11 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
                         mNumMissing++;
                     }
                     found = true;
-                    j++;
+                    numChecked++;
                 }
 
                 if(found)
-                    Info(j);
+                    Info(numChecked);
 
                 reader.Close();
             }
@@ -447,7 +447,7 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
                 // Records are deleted only when fewer than a third of the checked records are
                 // missing. For example, 33 missing out of 100 deletes them but 34 does not, which
                 // guards against an unreachable or wrong root.
-                if (3 * mNumMissing < j)
+                if (3 * mNumMissing < numChecked)
                     DeleteMissingVolumes(missingKeys);
                 else
                     WriteLine("Too many missing files, database entries were not deleted.");

@@ -12,11 +12,11 @@ namespace ElvaLor.PACS.Tools.FixUp.CheckVolumeRoot
         {
             try
             {
-                CheckVolumeRoot b = new CheckVolumeRoot(db);
-                b.DeleteMode = delete;
-                b.DryRun = dryrun;
-                b.Verify = verify;
-                b.run();
+                CheckVolumeRoot checkVolumeRoot = new CheckVolumeRoot(db);
+                checkVolumeRoot.DeleteMode = delete;
+                checkVolumeRoot.DryRun = dryrun;
+                checkVolumeRoot.Verify = verify;
+                checkVolumeRoot.run();
             }
             catch (Exception ex)
             {

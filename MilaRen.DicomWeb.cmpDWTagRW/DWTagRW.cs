@@ -26,10 +26,10 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
         /// the status of the last such failure. GetStatus reads the reader's current status
         /// instead.
         /// </summary>
-        private MC_STATUS TheMcStatus;
+        private MC_STATUS m_McStatus;
         public MC_STATUS McStatus
         {
-            get { return TheMcStatus; }
+            get { return m_McStatus; }
         }
         /// <summary>
         /// -1 means no id has been set.
@@ -103,9 +103,9 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             {
                 // The reader's status is read here to explain the failure. The original exception
                 // is replaced by one that names the file and the status.
-                TheMcStatus = (MC_STATUS)Convert.ToInt32(TagReader.MCStatus);
+                m_McStatus = (MC_STATUS)TagReader.MCStatus;
                 string m = String.Format("Cannot open file {0}. Lookup MCStatus {1} for detailed information.",
-                                         file, TheMcStatus);
+                                         file, m_McStatus);
                 throw new ApplicationException(m);
             }
             return true;
@@ -132,9 +132,9 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             }
             catch
             {
-                TheMcStatus = (MC_STATUS)Convert.ToInt32(TagReader.MCStatus);
+                m_McStatus = (MC_STATUS)TagReader.MCStatus;
                 string m = String.Format("Cannot open message. Lookup MCStatus {0} for detailed information.",
-                                         TheMcStatus);
+                                         m_McStatus);
                 throw new ApplicationException(m);
             }
             return true;
@@ -162,9 +162,9 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             }
             catch
             {
-                TheMcStatus = (MC_STATUS)Convert.ToInt32(TagReader.MCStatus);
+                m_McStatus = (MC_STATUS)TagReader.MCStatus;
                 string m = String.Format("Cannot write file. Lookup MCStatus {0} for detailed information.",
-                                         TheMcStatus);
+                                         m_McStatus);
                 throw new ApplicationException(m);
             }
             return true;
@@ -200,9 +200,9 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             }
             catch
             {
-                TheMcStatus = (MC_STATUS)Convert.ToInt32(TagReader.MCStatus);
+                m_McStatus = (MC_STATUS)TagReader.MCStatus;
                 string m = String.Format("Cannot write {0}. Lookup MCStatus {1} for detailed information.",
-                                         filename, TheMcStatus);
+                                         filename, m_McStatus);
                 throw new ApplicationException(m);
             }
             return true;
@@ -247,7 +247,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             // twice in parallel on one instance.
             TagReader.GetNextTag(out group, out element, out VR, out numValues);
 
-            return (numValues == -1) ? false : true;
+            return numValues != -1;
         }
 
         /// <summary>
@@ -270,8 +270,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             int found = 0;
             TagReader.GetTagInfo(group, element, out found, out VR, out numValues);
 
-            bool bFound = (found == 1);
-            return bFound;
+            return found == 1;
 
         }
 
@@ -297,8 +296,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             TagReader.GetPrivateTagInfo(creator, group, element, 
                 out found, out VR, out numValues);
 
-            bool bFound = (found == 1);
-            return bFound;
+            return found == 1;
 
         }
 
@@ -404,8 +402,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
                 throw new ApplicationException("No file is open. Call open first");
             }
             // Each call advances the reader's value position for this tag.
-            string retVal = TagReader.GetNextTagValue(group, element);
-            return retVal;
+            return TagReader.GetNextTagValue(group, element);
         }
 
         /// <summary>
@@ -425,10 +422,8 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             {
                 throw new ApplicationException("No file is open. Call open first");
             }
-            int errorcode = TagReader.SetPrivateTagVR(creator, group, element,
-                                  (int)VR);
-            if (errorcode != 0) return true;
-            else return false;
+            return TagReader.SetPrivateTagVR(creator, group, element,
+                                  (int)VR) != 0;
         }
         /// <summary>
         /// Sets the first value of a tag. If the first value does not exist a 
@@ -737,8 +732,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
                 throw new ApplicationException("No message/file is open. Call open first");
             }
             // Returns the reader's live status, which may be newer than the McStatus property.
-            int mcstatus = TagReader.MCStatus;
-            return mcstatus;
+            return TagReader.MCStatus;
         }
 
         public string GetStatusText()
@@ -747,8 +741,7 @@ namespace MilaRen.DicomWeb.cmpDWTagRW
             {
                 throw new ApplicationException("No message/file is open. Call open first");
             }
-            string mcstatusText = TagReader.MCStatusText;
-            return mcstatusText;
+            return TagReader.MCStatusText;
 
 
         }

@@ -104,7 +104,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
             int NumOfStudies = 0;
             try
             {
-                System.Data.Common.DbCommand cmd = new SqlCommand("select count(1) from Study", mDB);
+                SqlCommand cmd = new SqlCommand("select count(1) from Study", mDB);
                 cmd.CommandType = CommandType.Text;
                 NumOfStudies = (int)cmd.ExecuteScalar();
             }
@@ -131,10 +131,10 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
             try
             {
                 WriteLine("Reading accession numbers...");
-                using System.Data.Common.DbCommand cmd = new SqlCommand("select AccessionNumber from Study", mDB);
+                using SqlCommand cmd = new SqlCommand("select AccessionNumber from Study", mDB);
                 cmd.CommandType = CommandType.Text;
 
-                using SqlDataReader reader = (SqlDataReader)cmd.ExecuteReader();
+                using SqlDataReader reader = cmd.ExecuteReader();
                 int ct = 0;
                 // The count and the read are separate queries, so rows added in between are cut
                 // off at the array size. NULL accession numbers are skipped, so ct can end below
@@ -278,7 +278,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
 
                 // Wait is spread from WaitTimeMSec/2 up to about 2.5 × WaitTimeMSec. Example: with
                 // 500 it ranges from 250 to 1245 ms.
-                int waitTime = (int)(WaitTimeMSec / 2);
+                int waitTime = WaitTimeMSec / 2;
 
                 lock (this)
                 {
@@ -454,7 +454,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
         /// <summary>
         /// Thread body: repeats the timed run mNumIterations times.
         /// </summary>
-        private void QueryStudiesAsync()
+        private void QueryStudiesRepeatedly()
         {
             for (int i = 0; i < mNumIterations; ++i)
                 QueryStudies();
@@ -471,7 +471,7 @@ namespace ElvaLor.PACS.Tools.FixUp.DatabaseQuery
             WriteLine("");
             WriteLine("Query database...");
             for (int i = 0; i < NumThreads; ++i)
-                mThreads.Add(new Thread(this.QueryStudiesAsync));
+                mThreads.Add(new Thread(this.QueryStudiesRepeatedly));
 
             for (int i = 0; i < NumThreads; ++i)
                 mThreads[i].Start();

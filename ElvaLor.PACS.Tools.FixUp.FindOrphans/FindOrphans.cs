@@ -31,9 +31,9 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
             public uint nFileSizeLow;
             public uint dwReserved0;
             public uint dwReserved1;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
             public string cFileName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_ALTERNATE)]
             public string cAlternate;
         }
 
@@ -61,7 +61,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
 
         private List<string> FindFiles(string dir, out int numEntries)
         {
-            List<string> l = new List<string>();
+            List<string> files = new List<string>();
 
             numEntries = 0;
 
@@ -69,7 +69,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
 
             if (!d.Exists)
             {
-                return l;
+                return files;
             }
 
             IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
@@ -102,9 +102,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
                     // files created after the run started are never considered.
                     if ((long)(data.ftCreationTime.dwLowDateTime + data.ftCreationTime.dwHighDateTime * 0x100000000) < mCreationTime)
                     {
-                        string fn = data.cFileName;
-
-                        l.Add(fn);
+                        files.Add(data.cFileName);
                     }
                 }
             } while (FindNextFile(handle, out data));
@@ -113,7 +111,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
             // FindFirstFile and here leaves it open.
             FindClose(handle);
 
-            return l;
+            return files;
         }
 
         private string GetSOPInstanceUID(string file)
@@ -134,7 +132,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
             try
             {
                 int numEntries;
-                List<string> l = FindFiles(StudyFolder, out numEntries);
+                List<string> files = FindFiles(StudyFolder, out numEntries);
 
                 // Joining the compression levels yields the expected file name, UID plus '_' plus
                 // suffix, for the image on this volume.
@@ -144,7 +142,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
                 SqlParameter uid = cmd.Parameters.Add("SOPInstanceUID", SqlDbType.VarChar, 64);
                 cmd.Parameters.Add("VolumeID", SqlDbType.Int).Value = volumeID;
 
-                foreach (string f in l)
+                foreach (string f in files)
                 {
                     string fsuid = GetSOPInstanceUID(f);
                     bool exists = false, match = false;

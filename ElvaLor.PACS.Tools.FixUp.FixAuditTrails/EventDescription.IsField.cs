@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Data.SqlClient;
-using System.CommandLine.DragonFruit;
 
 namespace ElvaLor.PACS.Tools.FixUp.FixAuditTrails
 {
@@ -31,13 +28,4 @@ namespace ElvaLor.PACS.Tools.FixUp.FixAuditTrails
 
 
     };
-
-    internal struct EventKey
-    {
-        public EventKey(int e, int ver) { mEventID = e; mVersion = ver; }
-        public int mEventID;
-        public int mVersion;
-    };
-
-
 }

@@ -267,14 +267,14 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                 }
 
 
-                if (true != mDryRun)
+                if (!mDryRun)
                 {
                     using (SqlCommand cmd = new SqlCommand("delete from DicomWebArchive.dbo.JBFileMappings where FileMappingID = " + locator.ToString() + ";", mDB))
                     {
                         cmd.CommandType = CommandType.Text;
                         try
                         {
-                            Int32 count = (Int32)cmd.ExecuteNonQuery();
+                            Int32 count = cmd.ExecuteNonQuery();
                             if (count != 1)
                             {
                                 SetCheckLevel(locator, CheckLevel.NotFixed);
@@ -537,7 +537,7 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                 bool ArchiveFileHasCorrectTags = false;
 
                 // get information of archive file
-                ArrayList DCMTagAchive = new ArrayList();
+                ArrayList DCMTagArchive = new ArrayList();
 
                 // reset edited flags
                 SetCheckLevel(locator, CheckLevel.Reset);
@@ -562,10 +562,10 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                     }
                 }
 
-                DCMTagAchive = GetRelevantDicomTags(FullPath);
+                DCMTagArchive = GetRelevantDicomTags(FullPath);
                 // An unreadable archive file marks both checks as failed, because the online copy
                 // cannot be compared without the archive tags.
-                if (DCMTagAchive == null || DCMTagAchive.Count != NUMBER_OF_TAGS)
+                if (DCMTagArchive == null || DCMTagArchive.Count != NUMBER_OF_TAGS)
                 {
                     SetCheckLevel(locator, CheckLevel.ArchiveFileWithErrors);
                     SetCheckLevel(locator, CheckLevel.OnlineFileWithErrors);
@@ -575,7 +575,7 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                 }
 
                 // Does the archive file agree with its DB entries?
-                if (!AreDicomTagsEqual(DCMTagAchive, GetDBDicomTags(locator)))
+                if (!AreDicomTagsEqual(DCMTagArchive, GetDBDicomTags(locator)))
                 {
                     SetCheckLevel(locator, CheckLevel.ArchiveFileWithErrors);
                 }
@@ -596,7 +596,7 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                 else
                 {
                     // check online file
-                    if (!AreDicomTagsEqual(DCMTagAchive, GetRelevantDicomTags(Online)))
+                    if (!AreDicomTagsEqual(DCMTagArchive, GetRelevantDicomTags(Online)))
                     {
                         SetCheckLevel(locator, CheckLevel.OnlineFileWithErrors);
                         if (mDryRun)
@@ -1070,15 +1070,15 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
             // tag group number 
             // tag element number 
             // tag info rc 
-            int oGroup, oElement;
+            int vr, numValues;
             // first tag value
             string val = null;
             try
             {
-                if (mMergeTagRW.GetTagInfo(group, element, out oGroup, out oElement))
+                if (mMergeTagRW.GetTagInfo(group, element, out vr, out numValues))
                 {
-                    bool eof = false;
-                    val = mMergeTagRW.GetFirstTagValue(group, element, out eof);
+                    bool found = false;
+                    val = mMergeTagRW.GetFirstTagValue(group, element, out found);
                 }
                 else
                 {
@@ -1127,7 +1127,7 @@ namespace ElvaLor.PACS.Tools.Fixup.FixCorruptArchive
                 // Any run of '.', '^' or ' ' collapses to one space, so the DICOM name separator
                 // '^' and the DB's spaces or dots match each other. The index is left on the last
                 // delimiter of the run, and the caller's increment steps past it.
-                return (char)' ';
+                return ' ';
             }
             else
                 return char.ToUpper(str[idx]);

@@ -31,7 +31,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
         private int mNumUnknown = 0;
         private int mNumOrphaned = 0;
 
-        // Delete only moves the file to Orphanded folder
+        // Delete only moves the file to orphaned folder
         private bool mDryRun = false;
         private bool mDelete = false;
 
@@ -136,7 +136,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
             }
             else
             {
-                // move file to orphanded folder
+                // move file to orphaned folder
                 int pos = file.LastIndexOf('\\');
                 string folder = file.Substring(0, pos) + "/orphaned";
                 string newFile = folder + file.Substring(pos);
@@ -194,11 +194,11 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
             // per-volume Level0 folders are scanned.
             if (r.Read() && !r.IsDBNull(0))
             {
-                string folderObj = r[0].ToString();
-                if (!String.IsNullOrEmpty(folderObj))
+                string level0Folder = r[0].ToString();
+                if (!String.IsNullOrEmpty(level0Folder))
                 {
-                    folders.Add(folderObj);
-                    mLevel0Folder = folderObj;
+                    folders.Add(level0Folder);
+                    mLevel0Folder = level0Folder;
                 }
             }
             r.Close();
@@ -319,8 +319,8 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
             int vr;
             int length;
             // Group 0008, element 0018 is the DICOM SOP Instance UID tag.
-            int tagID = 0x0018;
-            int groupForSeq = 0x0008;
+            int element = 0x0018;
+            int group = 0x0008;
             string sopInstanceUID = null;
 
             try
@@ -335,10 +335,10 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
 
             try
             {
-                if (mMergeTagRW.GetTagInfo(groupForSeq, tagID, out vr, out length))
+                if (mMergeTagRW.GetTagInfo(group, element, out vr, out length))
                 {
-                    bool more;
-                    sopInstanceUID = mMergeTagRW.GetFirstTagValue(groupForSeq, tagID, out more);
+                    bool found;
+                    sopInstanceUID = mMergeTagRW.GetFirstTagValue(group, element, out found);
                 }
                 else
                 {
@@ -489,7 +489,7 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
         private void checkImageCompressionLevelTable()
         {
             WriteLine("Checking ImageCompressionLevel table");
-            List<long> orphandedKeys = new List<long>();
+            List<long> orphanedKeys = new List<long>();
             SqlCommand cmd = new SqlCommand(
             "select C.SOPInstanceKey, '\\\\' + V.HostName + '\\' + V.ShareName, I.SOPInstanceUID as FileName, I.Suffix from ImageCompressionLevel C join Image I on I.SOPInstanceKey = C.SOPInstanceKey join StorageVolumes V on V.VolumeId = I.VolumeId where C.CompressionLevel = 0",
                 mDB);
@@ -520,34 +520,34 @@ namespace ElvaLor.PACS.Tools.FixUp.Level0
                 fileName += r[3].ToString();
                 if (!File.Exists(fileName))
                 {
-                    orphandedKeys.Add(SOPInstanceKey);
+                    orphanedKeys.Add(SOPInstanceKey);
                 }
             }
             r.Close();
-            int orphandedCount = orphandedKeys.Count;
+            int orphanedCount = orphanedKeys.Count;
             // remove from DB
-            if(orphandedCount > 0 && mDelete && !mDryRun)
+            if(orphanedCount > 0 && mDelete && !mDryRun)
             {
-                WriteLine(String.Format("Found {0} orphaned image(s) in ImageCompressionLevel table, deleting...", orphandedCount));
+                WriteLine(String.Format("Found {0} orphaned image(s) in ImageCompressionLevel table, deleting...", orphanedCount));
             }
             else
             {
-                WriteLine(String.Format("Found {0} orphaned image(s) in ImageCompressionLevel table", orphandedCount));
+                WriteLine(String.Format("Found {0} orphaned image(s) in ImageCompressionLevel table", orphanedCount));
             }
             // The CompressionLevel = 0 filter repeats the selection condition, so only the kind of
             // rows that were counted are deleted.
             cmd = new SqlCommand("delete ImageCompressionLevel where SOPInstanceKey=@SOPInstanceKey and CompressionLevel = 0", mDB);
             cmd.CommandType = System.Data.CommandType.Text;
-            SqlParameter param2 = cmd.Parameters.Add("SOPInstanceKey", SqlDbType.BigInt);
+            SqlParameter keyParam = cmd.Parameters.Add("SOPInstanceKey", SqlDbType.BigInt);
             // A dry run, or a run without delete mode, stops here after counting, so nothing is
             // removed from the table.
             if (mDryRun || !mDelete)
             {
                 return;
             }
-            for (int i = 0; i < orphandedCount; i++)
+            for (int i = 0; i < orphanedCount; i++)
             {
-                param2.Value = orphandedKeys[i];
+                keyParam.Value = orphanedKeys[i];
                 cmd.ExecuteNonQuery();
             }
         }

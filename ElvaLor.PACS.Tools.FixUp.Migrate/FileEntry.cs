@@ -1,7 +1,7 @@
 namespace ElvaLor.PACS.Tools.FixUp.Migrate
 {
     /// <summary>
-    /// One file to move; Copied is never set by the code shown.
+    /// One file to move; Copied is never set.
     /// </summary>
     class FileEntry
     {

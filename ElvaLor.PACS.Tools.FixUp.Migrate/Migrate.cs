@@ -46,8 +46,8 @@ namespace ElvaLor.PACS.Tools.FixUp.Migrate
 
         string GetBucketName(string path)
         {
-            int firt = path.IndexOf('/', 5);
-            return path.Substring(5, firt - 5);
+            int first = path.IndexOf('/', 5);
+            return path.Substring(5, first - 5);
         }
 
         string GetObjectName(string path)
@@ -181,9 +181,9 @@ namespace ElvaLor.PACS.Tools.FixUp.Migrate
         /// </summary>
         void SetArchived(int studyKey)
         {
-            const string cmd4 = @"update Image set MigrationState = 10 where StudyKey = @StudyKey and MigrationState in (0, 2)";
+            const string sql = @"update Image set MigrationState = 10 where StudyKey = @StudyKey and MigrationState in (0, 2)";
             int n;
-            using (SqlCommand cmd = new SqlCommand(cmd4, mDB))
+            using (SqlCommand cmd = new SqlCommand(sql, mDB))
             {
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.Add("@StudyKey", SqlDbType.Int).Value = studyKey;
@@ -237,9 +237,9 @@ namespace ElvaLor.PACS.Tools.FixUp.Migrate
             {
                 string sourceFolder = mImageRoots[file.SourceVolumeID];
                 string source = ComposePath(sourceFolder, file.FileName);
-                string target1 = ComposePath(target, file.FileName);
+                string targetPath = ComposePath(target, file.FileName);
                 using (FileStream fileToCopy = File.OpenRead(source)) {
-                    mStorageClient.UploadObject(bucket, GetObjectName(target1), null, fileToCopy, null);
+                    mStorageClient.UploadObject(bucket, GetObjectName(targetPath), null, fileToCopy, null);
                 }
                 pkey.Value = file.Key;
                 cmd.ExecuteNonQuery();
@@ -265,10 +265,10 @@ namespace ElvaLor.PACS.Tools.FixUp.Migrate
             {
                 string sourceFolder = mVolumeRoots[file.SourceVolumeID];
                 string source = ComposePath(sourceFolder, file.FileName);
-                string target1 = ComposePath(target, file.FileName);
+                string targetPath = ComposePath(target, file.FileName);
                 using (FileStream fileToCopy = File.OpenRead(source))
                 {
-                    mStorageClient.UploadObject(bucket, GetObjectName(target1), null, fileToCopy, null);
+                    mStorageClient.UploadObject(bucket, GetObjectName(targetPath), null, fileToCopy, null);
                 }
                 pkey.Value = file.Key;
                 cmd.ExecuteNonQuery();

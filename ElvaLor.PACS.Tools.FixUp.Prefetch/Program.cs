@@ -14,13 +14,13 @@ namespace ElvaLor.PACS.Tools.FixUp.Prefetch
         {
             try
             {
-                PrefetchStudies di = new PrefetchStudies(db);
-                di.StartDate = startDate;
+                PrefetchStudies prefetchStudies = new PrefetchStudies(db);
+                prefetchStudies.StartDate = startDate;
                 // When no stop date is given, the range covers the single start date.
-                di.StopDate = (stopDate==-1) ? startDate : stopDate;
-                di.MaxNum = maxNumSeries;
+                prefetchStudies.StopDate = (stopDate==-1) ? startDate : stopDate;
+                prefetchStudies.MaxNum = maxNumSeries;
 
-                di.run();
+                prefetchStudies.run();
             }
             catch (Exception e)
             {

@@ -19,10 +19,10 @@ namespace ElvaLor.PACS.Tools.FixUp.SUIDTest
 				var tool = new SUIDTest( db );
 				tool.run();
 			}
-			catch( Exception x3 )
+			catch( Exception ex )
 			{
 				System.Console.WriteLine( "Error during execution of tool. Exception was:" );
-				System.Console.WriteLine( x3.ToString() );
+				System.Console.WriteLine( ex.ToString() );
 			}
 
 		}

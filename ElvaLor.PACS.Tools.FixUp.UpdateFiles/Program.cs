@@ -108,7 +108,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateFiles
             // Main.
             mUseIssuerOfPatientID = Convert.ToInt32(getDicomWebConfig("StorageManager", "UseIssuerOfPatientID")) > 0;
 
-            int patientCount = 0;
+            int studyCount = 0;
             while (true)
             {
                 CheckPause();
@@ -293,24 +293,24 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateFiles
                     }
                     // Counts every study taken from PatchStudy, including skipped ones, so the
                     // progress line shows "n/NumStudiesToPatch".
-                    patientCount++;
+                    studyCount++;
 
                     // Marking the row is what moves the loop on, since the select always takes the
                     // lowest StudyKey whose Status is null or 0. If this update did not run, the
                     // same study would be picked again forever.
                     query = "update Validation.dbo.PatchStudy set Status=1 where StudyKey=@StudyKey";
-                    using (SqlCommand insertStudyCmd = new SqlCommand(query, mDB))
+                    using (SqlCommand markStudyCmd = new SqlCommand(query, mDB))
                     {
-                        insertStudyCmd.CommandType = System.Data.CommandType.Text;
-                        insertStudyCmd.Parameters.AddWithValue("StudyKey", studyKey);
-                        insertStudyCmd.ExecuteNonQuery();
+                        markStudyCmd.CommandType = System.Data.CommandType.Text;
+                        markStudyCmd.Parameters.AddWithValue("StudyKey", studyKey);
+                        markStudyCmd.ExecuteNonQuery();
                     }
                     transactionScope.Complete();
                 }
 
                 if (emptySubstitutions)
                 {
-                    WriteLine(string.Format("Skipped QA job {0}/{1} for study {2} (no tags to update)", patientCount, NumStudiesToPatch, studyKey));
+                    WriteLine(string.Format("Skipped QA job {0}/{1} for study {2} (no tags to update)", studyCount, NumStudiesToPatch, studyKey));
                 }
                 else
                 {
@@ -319,7 +319,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateFiles
                     {
                         cmd.CommandType = System.Data.CommandType.Text;
                         int queueLength = (int)cmd.ExecuteScalar();
-                        WriteLine(string.Format("Submitted QA job {0}/{1} for study {2} (queue length {3})", patientCount, NumStudiesToPatch, studyKey, queueLength));
+                        WriteLine(string.Format("Submitted QA job {0}/{1} for study {2} (queue length {3})", studyCount, NumStudiesToPatch, studyKey, queueLength));
 
                         // Back-pressure: after each submitted job the tool blocks, polling once a
                         // second, until the ObjectManipJob row count is at or below MaxNumJobs.
@@ -406,7 +406,7 @@ insert into VolumeManipJob (JobId, VolumeKey, RetriesLeft, NextRetry, QAKey)
         /// Timestamp is formatted as yyyyMMddHHmmss, for example 2:05:09 pm on 3 March 2021 gives
         /// 20210303140509.
         /// </summary>
-        private string CreateOmaXML(string SUID, List<TagSubstitution> substitutions, DateTime now)
+        private string CreateOmaXML(string oldSUID, List<TagSubstitution> substitutions, DateTime now)
         {
             // The ObjectManipJob Xmlclasses do not allow us to serialize a 
             // *string* substitution tag since if the tag is not an OW or OB, it has 
@@ -425,9 +425,9 @@ insert into VolumeManipJob (JobId, VolumeKey, RetriesLeft, NextRetry, QAKey)
                     xw.WriteStartElement("Substitutions");
                     // The OldSUID attribute must be written before any child element, because an
                     // XmlWriter accepts attributes only while the start tag is still open.
-                    if (!string.IsNullOrEmpty(SUID))
+                    if (!string.IsNullOrEmpty(oldSUID))
                     {
-                        xw.WriteAttributeString("OldSUID", SUID);
+                        xw.WriteAttributeString("OldSUID", oldSUID);
                     }
                     foreach (TagSubstitution tag in substitutions)
                     {
@@ -460,16 +460,16 @@ insert into VolumeManipJob (JobId, VolumeKey, RetriesLeft, NextRetry, QAKey)
         /// line holds the old study UID, then there is one "group,element=value" line per
         /// substitution.
         /// </summary>
-        private string CalculateQAContent(string SUID, List<TagSubstitution> substitutions, DateTime now)
+        private string CalculateQAContent(string oldSUID, List<TagSubstitution> substitutions, DateTime now)
         {
             StringBuilder bldr = new StringBuilder(1024);
             bldr.Append(now.ToString("yyyyMMddHHmmss"));
             bldr.Append(' ');
             bldr.Append("fixup");
             bldr.Append('\n');
-            if (!string.IsNullOrEmpty(SUID))
+            if (!string.IsNullOrEmpty(oldSUID))
             {
-                bldr.Append("S=").Append(SUID).Append('\n');
+                bldr.Append("S=").Append(oldSUID).Append('\n');
             }
             foreach (TagSubstitution tag in substitutions)
             {

@@ -51,11 +51,11 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
                 NumJobs++;
 
                 // get the next job
-                SqlCommand mySelectUnprocessedJobCommand =
+                SqlCommand cmd =
                     new SqlCommand("select top 1 StudyKey, NewSUID from Validation.dbo.UpdateSUID U where StudyKey > @LastStudyKey and coalesce(Status,0) = 0 order by StudyKey", mDB);
-                mySelectUnprocessedJobCommand.CommandType = System.Data.CommandType.Text;
-                mySelectUnprocessedJobCommand.Parameters.AddWithValue("@LastStudyKey", LastStudyKey);
-                SqlDataReader JobReader = mySelectUnprocessedJobCommand.ExecuteReader();
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Parameters.AddWithValue("@LastStudyKey", LastStudyKey);
+                SqlDataReader JobReader = cmd.ExecuteReader();
                 // No unprocessed row with a higher key is left, so the run ends.
                 if (!JobReader.Read())
                 {
@@ -74,7 +74,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
                 // returns 1 if successfully handed to Storage Manager, < 0 otherwise
                 if (string.IsNullOrEmpty(NewSUID))
                 {
-                    WriteLine(string.Format($"No NewSUID for StudyKey {StudyKey}"));
+                    WriteLine($"No NewSUID for StudyKey {StudyKey}");
                     rc = -1;
                 }
                 else
@@ -85,21 +85,21 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
                 // The result code is written as the row's status: 1 for success, negative for
                 // failure. Any nonzero status keeps the row out of later runs, since only a status
                 // of NULL or 0 is selected.
-                mySelectUnprocessedJobCommand = new SqlCommand("update Validation.dbo.UpdateSUID set Status=@Status where StudyKey=@StudyKey", mDB);
-                mySelectUnprocessedJobCommand.CommandType = System.Data.CommandType.Text;
-                mySelectUnprocessedJobCommand.Parameters.AddWithValue("Status", rc);
-                mySelectUnprocessedJobCommand.Parameters.AddWithValue("StudyKey", StudyKey);
-                mySelectUnprocessedJobCommand.ExecuteNonQuery();
+                cmd = new SqlCommand("update Validation.dbo.UpdateSUID set Status=@Status where StudyKey=@StudyKey", mDB);
+                cmd.CommandType = System.Data.CommandType.Text;
+                cmd.Parameters.AddWithValue("Status", rc);
+                cmd.Parameters.AddWithValue("StudyKey", StudyKey);
+                cmd.ExecuteNonQuery();
 
                 // wait until the queue length drops to the limit
-                mySelectUnprocessedJobCommand = new SqlCommand($"select count(1) from DicomWebDB.dbo.ObjectManipJob", mDB);
-                mySelectUnprocessedJobCommand.CommandType = System.Data.CommandType.Text;
-                var QueueSize = (int)mySelectUnprocessedJobCommand.ExecuteScalar();
+                cmd = new SqlCommand("select count(1) from DicomWebDB.dbo.ObjectManipJob", mDB);
+                cmd.CommandType = System.Data.CommandType.Text;
+                var QueueSize = (int)cmd.ExecuteScalar();
                 WriteLine(String.Format("Submitted QA job {0}/{1} for study {2} (queue length {3})", NumJobs, NumStudiesToPatch, StudyKey, QueueSize));
                 while (QueueSize > MaxNumJobs)
                 {
                     Thread.Sleep(1000);
-                    QueueSize = (int)mySelectUnprocessedJobCommand.ExecuteScalar();
+                    QueueSize = (int)cmd.ExecuteScalar();
                 }
 
                 Thread.Sleep(1);
@@ -228,7 +228,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
         /// 0020,000D carries the new SUID. Patient tags are left out when empty; study description,
         /// accession number and institution are always written, even empty.
         /// </summary>
-        private void AddSubstitutions(XmlWriter xml, Data d, string SUID)
+        private void AddSubstitutions(XmlWriter xml, Data d, string newSUID)
         {
             xml.WriteStartElement("Substitutions");
 
@@ -290,12 +290,12 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
             xml.WriteElementString("Value", d.AccessionNumber);
             xml.WriteEndElement();
 
-            if (!String.IsNullOrEmpty(SUID))
+            if (!String.IsNullOrEmpty(newSUID))
             {
                 xml.WriteStartElement("Tag");
                 xml.WriteAttributeString("Group", "0020");
                 xml.WriteAttributeString("Element", "000D");
-                xml.WriteElementString("Value", SUID);
+                xml.WriteElementString("Value", newSUID);
                 xml.WriteEndElement();
             }
 
@@ -308,7 +308,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
             xml.WriteEndElement();
         }
 
-        private void CreateEditJob(XmlWriter xml, Data d, string SUID)
+        private void CreateEditJob(XmlWriter xml, Data d, string newSUID)
         {
             xml.WriteStartElement("Job");
             xml.WriteAttributeString("PIR", "false");
@@ -320,7 +320,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
             xml.WriteStartElement("Source");
             xml.WriteElementString("StudyInstanceUID", d.StudyInstanceUID);
             xml.WriteEndElement();
-            AddSubstitutions(xml, d, SUID);
+            AddSubstitutions(xml, d, newSUID);
             xml.WriteEndElement();
         }
 
@@ -328,7 +328,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
         /// The source is every series of the source study; a study with no series yields an empty
         /// Source list.
         /// </summary>
-        private void CreateMoveJob(XmlWriter xml, int studyKey, Data d, string SUID)
+        private void CreateMoveJob(XmlWriter xml, int studyKey, Data d, string newSUID)
         {
             xml.WriteStartElement("Job");
             xml.WriteAttributeString("PIR", "false");
@@ -353,7 +353,7 @@ namespace ElvaLor.PACS.Tools.FixUp.UpdateSUIDs
 
             xml.WriteEndElement();
             xml.WriteStartElement("Target");
-            xml.WriteElementString("StudyInstanceUID", SUID);
+            xml.WriteElementString("StudyInstanceUID", newSUID);
             xml.WriteEndElement();
             xml.WriteEndElement();
         }

@@ -32,7 +32,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks
             List<IResolvable> issues = dataToCheck.Meetings
                 .Aggregate(new Dictionary<Tuple<string, int?, DateTime,int,string,DateTime?,int>, List<Meeting>>(), (prod, next) =>
                 {
-                    var key = new Tuple<string, int?, DateTime, int, string, DateTime?, int>(next.BaseTagName, next.BaseTagUserID,next.StartDate,next.Duration,next.Recurrence,next.ReccurenceEndDate,next.Color);
+                    var key = new Tuple<string, int?, DateTime, int, string, DateTime?, int>(next.BaseTagName, next.BaseTagUserID,next.StartDate,next.Duration,next.Recurrence,next.RecurrenceEndDate,next.Color);
                     if (!prod.ContainsKey(key))
                     {
                         prod[key] = new List<Meeting>();

@@ -7,7 +7,7 @@ using ElvaLor.PACS.Tools.MeetingsAndLabels.Model;
 namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks
 {
     /// <summary>
-    /// Flags tag assignments whose StudyKey has no entry in StudKeysToUIDs; it needs no
+    /// Flags tag assignments whose StudyKey has no entry in StudyKeysToUIDs; it needs no
     /// configuration because deletion is the only fix.
     /// </summary>
     public class CheckForTagAssignmentWhereStudyDoesNotExist : ISingleSiteCheckable
@@ -19,7 +19,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks
             if (dataToCheck == null) { throw new ArgumentNullException(nameof(dataToCheck)); }
             // The lookup is by key only, so a study counts as present as soon as its key is in the
             // map.
-            return dataToCheck.TagAssignments.Where(tagAssignment => !dataToCheck.StudKeysToUIDs.ContainsKey(tagAssignment.StudyKey)).
+            return dataToCheck.TagAssignments.Where(tagAssignment => !dataToCheck.StudyKeysToUIDs.ContainsKey(tagAssignment.StudyKey)).
                 Select(tagAssignment => new TagAssignmentWhereStudyDoesNotExist(tagAssignment)).ToList<IResolvable>();
         }
     }

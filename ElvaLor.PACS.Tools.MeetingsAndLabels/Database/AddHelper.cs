@@ -67,7 +67,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Database
                             meeting.StartDate,
                             meeting.Duration,
                             meeting.Recurrence,
-                            meeting.ReccurenceEndDate,
+                            meeting.RecurrenceEndDate,
                             meeting.Color,
                             meeting.Guid,
                             meeting.Timestamp));
@@ -155,7 +155,7 @@ values (@MeetingKey, @BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recur
                 cmd.Parameters.Add("@Recurrence", System.Data.SqlDbType.VarChar).Value =
                     meeting.Recurrence == null ? (object)DBNull.Value : meeting.Recurrence;
                 cmd.Parameters.Add("@RecurrenceEndDate", System.Data.SqlDbType.DateTime).Value =
-                    meeting.ReccurenceEndDate.HasValue ? (object)meeting.ReccurenceEndDate.Value : DBNull.Value;
+                    meeting.RecurrenceEndDate.HasValue ? (object)meeting.RecurrenceEndDate.Value : DBNull.Value;
                 cmd.Parameters.Add("@Color", System.Data.SqlDbType.Int).Value =
                     meeting.Color;
 
@@ -173,7 +173,7 @@ values (@MeetingKey, @BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recur
 
                 // The GUID and timestamp on the returned object come from the source, even though
                 // this insert did not write them.
-                return new Meeting(db, key, meeting.BaseTagName, meeting.BaseTagUserID, meeting.StartDate, meeting.Duration, meeting.Recurrence, meeting.ReccurenceEndDate, meeting.Color, meeting.Guid, meeting.Timestamp);
+                return new Meeting(db, key, meeting.BaseTagName, meeting.BaseTagUserID, meeting.StartDate, meeting.Duration, meeting.Recurrence, meeting.RecurrenceEndDate, meeting.Color, meeting.Guid, meeting.Timestamp);
             }
         }
 
@@ -265,7 +265,7 @@ values (@MeetingKey, @BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recur
                 cmd.Parameters.Add("@Recurrence", System.Data.SqlDbType.VarChar).Value =
                     meeting.Recurrence == null ? (object)DBNull.Value : meeting.Recurrence;
                 cmd.Parameters.Add("@RecurrenceEndDate", System.Data.SqlDbType.DateTime).Value =
-                    meeting.ReccurenceEndDate.HasValue ? (object)meeting.ReccurenceEndDate.Value : DBNull.Value;
+                    meeting.RecurrenceEndDate.HasValue ? (object)meeting.RecurrenceEndDate.Value : DBNull.Value;
                 cmd.Parameters.Add("@Color", System.Data.SqlDbType.Int).Value =
                     meeting.Color;
                 cmd.Parameters.Add("@MeetingGUID", System.Data.SqlDbType.UniqueIdentifier).Value =
@@ -284,7 +284,7 @@ values (@MeetingKey, @BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recur
                     key = (int) cmd.ExecuteScalar();
                 }
 
-                return new Meeting(db, key, meeting.BaseTagName, meeting.BaseTagUserID, meeting.StartDate, meeting.Duration, meeting.Recurrence, meeting.ReccurenceEndDate, meeting.Color, meeting.Guid, meeting.Timestamp);
+                return new Meeting(db, key, meeting.BaseTagName, meeting.BaseTagUserID, meeting.StartDate, meeting.Duration, meeting.Recurrence, meeting.RecurrenceEndDate, meeting.Color, meeting.Guid, meeting.Timestamp);
             }
         }
 
@@ -401,7 +401,7 @@ values (@BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recurrence, @Recur
                 cmd.Parameters.Add("@Recurrence", System.Data.SqlDbType.VarChar).Value =
                     meeting.Recurrence == null ? (object)DBNull.Value : meeting.Recurrence;
                 cmd.Parameters.Add("@RecurrenceEndDate", System.Data.SqlDbType.DateTime).Value =
-                    meeting.ReccurenceEndDate.HasValue ? (object)meeting.ReccurenceEndDate.Value : DBNull.Value;
+                    meeting.RecurrenceEndDate.HasValue ? (object)meeting.RecurrenceEndDate.Value : DBNull.Value;
                 cmd.Parameters.Add("@Color", System.Data.SqlDbType.Int).Value =
                     meeting.Color;
 
@@ -416,7 +416,7 @@ values (@BaseTagName, @BaseTagUserID, @StartDate, @Duration, @Recurrence, @Recur
                 }
                 // The returned object keeps the source Guid, which is null or stale here, not the
                 // GUID derived on the server.
-                return new Meeting(db, key, meeting.BaseTagName, meeting.BaseTagUserID, meeting.StartDate, meeting.Duration, meeting.Recurrence, meeting.ReccurenceEndDate, meeting.Color, meeting.Guid, meeting.Timestamp);
+                return new Meeting(db, key, meeting.BaseTagName, meeting.BaseTagUserID, meeting.StartDate, meeting.Duration, meeting.Recurrence, meeting.RecurrenceEndDate, meeting.Color, meeting.Guid, meeting.Timestamp);
             }
         }
 

@@ -39,7 +39,7 @@ where dbo.Meeting.MeetingGUID = @MeetingGUID
 				update.Parameters.Add("@StartDate", SqlDbType.DateTime2).Value = meeting.StartDate;
 				update.Parameters.Add("@Duration", SqlDbType.Int).Value = meeting.Duration;
 				update.Parameters.Add("@Recurrence", SqlDbType.VarChar).Value = meeting.Recurrence ?? (object)DBNull.Value;
-				update.Parameters.Add("@RecurrenceEndDate", SqlDbType.DateTime2).Value = meeting.ReccurenceEndDate.HasValue ? (object)meeting.ReccurenceEndDate.Value : DBNull.Value;
+				update.Parameters.Add("@RecurrenceEndDate", SqlDbType.DateTime2).Value = meeting.RecurrenceEndDate.HasValue ? (object)meeting.RecurrenceEndDate.Value : DBNull.Value;
 				update.Parameters.Add("@Color", SqlDbType.Int).Value = meeting.Color;
 				// Timestamp must be set; a null Timestamp throws InvalidOperationException here.
 				update.Parameters.Add("@Timestamp", SqlDbType.DateTime2).Value = meeting.Timestamp.Value;

@@ -10,7 +10,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
   public class Meeting : IByKeyIdentifiable, IByGuidIdentifiable, ITimestampable
   {
     public Meeting(SqlConnection originDatabase, int key, string baseTagName, int? baseTagUserID,
-      DateTime startDate, int duration, string recurrence, DateTime? reccurenceEndDate,
+      DateTime startDate, int duration, string recurrence, DateTime? recurrenceEndDate,
       int color, Guid? guid, DateTime? timestamp)
     {
       OriginDatabase = originDatabase;
@@ -22,7 +22,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
       StartDate = startDate;
       Duration = duration;
       Recurrence = recurrence;
-      ReccurenceEndDate = reccurenceEndDate;
+      RecurrenceEndDate = recurrenceEndDate;
       Color = color;
       Guid = guid;
       Timestamp = timestamp;
@@ -42,7 +42,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
 
     public string Recurrence { get; private set; }
 
-    public DateTime? ReccurenceEndDate { get; private set; }
+    public DateTime? RecurrenceEndDate { get; private set; }
 
     public int Color { get; private set; }
 

@@ -32,13 +32,13 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
       Console.WriteLine($"[{sw.Elapsed}] Read {tagAssignments.Count} tag assignments from {server}.");
       // Without the newer schema the StudyTagsOffline query is skipped and an empty list is used,
       // so callers never get null.
-      List<TagOffline> offlineTagAssignments = true == isPost7_1_14d ?
+      List<TagOffline> offlineTagAssignments = isPost7_1_14d ?
         ReadHelper.ReadTagsOffline(db) : new List<TagOffline>();
       Console.WriteLine($"[{sw.Elapsed}] Read {offlineTagAssignments.Count} offline tag assignments from {server}.");
       List<UserShare> userShares = ReadHelper.ReadUserShares(db);
       Console.WriteLine($"[{sw.Elapsed}] Read {userShares.Count} user shares from {server}.");
-      Dictionary<int, string> studKeysToUIDs = ReadHelper.GetStudyKeyToStudyUIDs(db);
-      Console.WriteLine($"[{sw.Elapsed}] Read {studKeysToUIDs.Count} studies from {server}.");
+      Dictionary<int, string> studyKeysToUIDs = ReadHelper.GetStudyKeyToStudyUIDs(db);
+      Console.WriteLine($"[{sw.Elapsed}] Read {studyKeysToUIDs.Count} studies from {server}.");
 
       sw.Stop();
 
@@ -46,7 +46,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
 
       return new MeetingsAndLabelData(server == "." || server.ToLower() == "localhost",
         isPost7_1_14, isPost7_1_14d, users, departments, meetings, tags,
-        tagAssignments, offlineTagAssignments, userShares, studKeysToUIDs);
+        tagAssignments, offlineTagAssignments, userShares, studyKeysToUIDs);
     }
 
     /// <summary>
@@ -56,7 +56,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
       List<ShortUser> users, List<ShortDepartment> departments,
       List<Meeting> meetings, List<Tag> tags, List<TagAssignment> tagAssignments,
       List<TagOffline> offlineTagAssignments, List<UserShare> userShares,
-      Dictionary<int, string> studKeysToUIDs)
+      Dictionary<int, string> studyKeysToUIDs)
     {
       LocalSystem = localSystem;
       IsPost7_1_14 = isPost7_1_14;
@@ -68,7 +68,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
       TagAssignments = tagAssignments;
       OfflineTagAssignments = offlineTagAssignments;
       UserShares = userShares;
-      StudKeysToUIDs = studKeysToUIDs;
+      StudyKeysToUIDs = studyKeysToUIDs;
     }
 
     public bool LocalSystem { get; set; }
@@ -81,6 +81,6 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Model
     public List<TagAssignment> TagAssignments { get; set; }
     public List<TagOffline> OfflineTagAssignments { get; set; }
     public List<UserShare> UserShares { get; private set; }
-    public Dictionary<int, string> StudKeysToUIDs { get; private set; }
+    public Dictionary<int, string> StudyKeysToUIDs { get; private set; }
   }
 }

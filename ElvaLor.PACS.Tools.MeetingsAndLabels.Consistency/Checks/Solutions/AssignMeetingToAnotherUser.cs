@@ -12,13 +12,13 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
     /// </summary>
     public class AssignMeetingToAnotherUser : IExecutable
     {
-        private readonly List<ShortUser> user;
+        private readonly List<ShortUser> users;
         private readonly string? defaultUser;
 
-        public AssignMeetingToAnotherUser(Meeting meeting, List<ShortUser> user, string? defaultUser)
+        public AssignMeetingToAnotherUser(Meeting meeting, List<ShortUser> users, string? defaultUser)
         {
             Meeting = meeting ?? throw new ArgumentNullException(nameof(meeting));
-            this.user = user ?? throw new ArgumentNullException(nameof(user));
+            this.users = users ?? throw new ArgumentNullException(nameof(users));
             this.defaultUser = defaultUser;
         }
 
@@ -40,7 +40,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
             }
             // Login match ignores case; if several users match, the first in the list wins, and a
             // null or empty answer matches nobody.
-            int? targetUserID = this.user.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
+            int? targetUserID = this.users.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
             // An unknown login leaves the meeting unchanged, yet the method still returns true, so
             // the caller sees success.
             if (targetUserID != null) {

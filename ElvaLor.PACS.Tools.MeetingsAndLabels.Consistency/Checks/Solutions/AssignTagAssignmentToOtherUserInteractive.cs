@@ -29,10 +29,10 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 			Console.WriteLine("==> Assigning Creator to TagAssignments.");
 			var targetUser = "";
 			// Only the first pair supplies the default login. First() throws if the list is empty.
-			var (tagAssignment, user) = tagAssignmentsAndUsers.First();
+			var (tagAssignment, users) = tagAssignmentsAndUsers.First();
 			// A non-null hint wins over the first row's current creator. If neither yields a
 			// login, the prompt has no default.
-			var preselectedDefaultUser = targetUserHint ?? user.Where(u => u.UserID == tagAssignment.Creator).Select(u => u.Login).FirstOrDefault();
+			var preselectedDefaultUser = targetUserHint ?? users.Where(u => u.UserID == tagAssignment.Creator).Select(u => u.Login).FirstOrDefault();
 			if (preselectedDefaultUser == null)
 			{
 				Console.Write($"==> Please enter name of user: ");

@@ -28,8 +28,8 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 			Console.WriteLine("==> Assigning Creator to TagOffline.");
 			var targetUser = "";
 			// First() throws on an empty list. The constructor does not reject null.
-			var (tagOffline, user) = tagOfflineAndUsers.First();
-			var preselectedDefaultUser = targetUserHint ?? user.Where(u => u.UserID == tagOffline.Creator).Select(u => u.Login).FirstOrDefault();
+			var (tagOffline, users) = tagOfflineAndUsers.First();
+			var preselectedDefaultUser = targetUserHint ?? users.Where(u => u.UserID == tagOffline.Creator).Select(u => u.Login).FirstOrDefault();
 			// With no hint and no resolvable creator there is nothing to apply, so false is
 			// returned and no row is touched.
 			if (preselectedDefaultUser is {} firstUser)

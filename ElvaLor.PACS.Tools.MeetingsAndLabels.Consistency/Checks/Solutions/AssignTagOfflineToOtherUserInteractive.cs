@@ -28,9 +28,9 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 			Console.WriteLine("==> Assigning Creator to TagOffline.");
 			var targetUser = "";
 			// Only the first pair supplies the default. An empty list makes First() throw.
-			var (tagOffline, user) = tagOfflineAndUsers.First();
+			var (tagOffline, users) = tagOfflineAndUsers.First();
 			// The hint takes precedence over the first row's current creator login.
-			var preselectedDefaultUser = targetUserHint ?? user.Where(u => u.UserID == tagOffline.Creator).Select(u => u.Login).FirstOrDefault();
+			var preselectedDefaultUser = targetUserHint ?? users.Where(u => u.UserID == tagOffline.Creator).Select(u => u.Login).FirstOrDefault();
 			if (preselectedDefaultUser == null)
 			{
 				Console.Write($"==> Please enter name of user: ");

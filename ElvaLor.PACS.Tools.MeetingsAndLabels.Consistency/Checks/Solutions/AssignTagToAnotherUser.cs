@@ -13,13 +13,13 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 	/// </summary>
 	public class AssignTagToAnotherUser : IExecutable
 	{
-		private readonly List<ShortUser> user;
+		private readonly List<ShortUser> users;
 		private readonly string defaultUser;
 
-		public AssignTagToAnotherUser(Tag tag, List<ShortUser> user, string defaultUser)
+		public AssignTagToAnotherUser(Tag tag, List<ShortUser> users, string defaultUser)
 		{
 			Tag = tag ?? throw new ArgumentNullException(nameof(tag));
-			this.user = user ?? throw new ArgumentNullException(nameof(user));
+			this.users = users ?? throw new ArgumentNullException(nameof(users));
 			this.defaultUser = defaultUser;
 		}
 
@@ -42,7 +42,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 
 			// Case-insensitive login match. Entries with a null Login are ignored, and the first
 			// match wins if there are duplicates.
-			var targetUserID = this.user.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
+			var targetUserID = this.users.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
 			if (targetUserID != null)
 			{
 				using (SqlCommand command = new SqlCommand("update dbo.Tag set dbo.Tag.UserID = @targetUserID where dbo.Tag.TagKey = @tagKey", Tag.OriginDatabase))

@@ -13,10 +13,10 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 	/// </summary>
 	public class AssignUserShareToAnotherUser : IExecutable
 	{
-		private readonly List<ShortUser> user;
+		private readonly List<ShortUser> users;
 		private readonly string defaultUser;
 
-		public AssignUserShareToAnotherUser(UserShare userShare, List<ShortUser> user, string defaultUser)
+		public AssignUserShareToAnotherUser(UserShare userShare, List<ShortUser> users, string defaultUser)
 		{
 			UserShare = userShare ?? throw new ArgumentNullException(nameof(userShare));
 			if (UserShare.Type != 'U')
@@ -24,7 +24,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 				throw new ArgumentException("UserShare must be of type user");
 			}
 
-			this.user = user ?? throw new ArgumentNullException(nameof(user));
+			this.users = users ?? throw new ArgumentNullException(nameof(users));
 			this.defaultUser = defaultUser;
 		}
 
@@ -46,7 +46,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
 			}
 
 			// Case-insensitive login lookup. Null logins are ignored, and the first match wins.
-			var targetUserID = this.user.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
+			var targetUserID = this.users.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
 			if (targetUserID != null)
 			{
 				// All four identity columns, including the old ID, select the share, so only this

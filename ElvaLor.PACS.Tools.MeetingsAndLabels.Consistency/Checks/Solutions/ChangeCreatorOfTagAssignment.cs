@@ -22,7 +22,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
         /// <summary>
         /// A list of all users (in the given database).
         /// </summary>
-        private readonly List<ShortUser> user;
+        private readonly List<ShortUser> users;
 
 
         /// <summary>
@@ -35,14 +35,14 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
         /// to another user than the invalid creator.
         /// </summary>
         /// <param name="tagAssignment">The tag assignment to be reassigned.</param>
-        /// <param name="user">A list of all users (in a given database).</param>
+        /// <param name="users">A list of all users (in a given database).</param>
         /// <param name="defaultUser">THe default user that this tag assignment should be move to if existing.</param>
-        public ChangeCreatorOfTagAssignment(TagAssignment tagAssignment, List<ShortUser> user, string defaultUser)
+        public ChangeCreatorOfTagAssignment(TagAssignment tagAssignment, List<ShortUser> users, string defaultUser)
         {
             // The tag assignment supplies both the row key and the connection the update runs on,
             // so it is required.
             this.TagAssignment = tagAssignment ?? throw new ArgumentNullException(nameof(tagAssignment));
-            this.user = user ?? throw new ArgumentNullException(nameof(user));
+            this.users = users ?? throw new ArgumentNullException(nameof(users));
             // A null default user is allowed and makes the task interactive; any non-null value,
             // even an empty string, makes it automatic.
             this.defaultUser = defaultUser;
@@ -86,7 +86,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
             // int? makes FirstOrDefault yield null when nothing matches, instead of a real ID of
             // 0. Users with a null login are skipped, and if several match, the first in list
             // order wins.
-            int? targetUserID = user.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
+            int? targetUserID = users.Where(user => user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
             // Comparing against default compares against null here, so only an unmatched login is
             // skipped.
             if (targetUserID != default)

@@ -22,7 +22,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
         /// <summary>
         /// A list of all users (in the given database).
         /// </summary>
-        private readonly List<ShortUser> user;
+        private readonly List<ShortUser> users;
 
 
         /// <summary>
@@ -35,12 +35,12 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
         /// offline (not yet online) to another user than the invalid creator.
         /// </summary>
         /// <param name="tagOffline">The tag offline to be reassigned.</param>
-        /// <param name="user">A list of all users (in a given database).</param>
+        /// <param name="users">A list of all users (in a given database).</param>
         /// <param name="defaultUser">THe default user that this tag offline should be move to if existing.</param>
-        public ChangeCreatorOfTagOffline(TagOffline tagOffline, List<ShortUser> user, string defaultUser)
+        public ChangeCreatorOfTagOffline(TagOffline tagOffline, List<ShortUser> users, string defaultUser)
         {
             this.TagOffline = tagOffline ?? throw new ArgumentNullException(nameof(tagOffline));
-            this.user = user ?? throw new ArgumentNullException(nameof(user));
+            this.users = users ?? throw new ArgumentNullException(nameof(users));
             this.defaultUser = defaultUser;
         }
 
@@ -79,7 +79,7 @@ namespace ElvaLor.PACS.Tools.MeetingsAndLabels.Consistency.Checks.Solutions
             // A null user entry or a null login is skipped before the comparison, which ignores
             // case. The cast to int? lets a missing match come back as null rather than 0, and the
             // first matching user in list order wins.
-            int? targetUserID = user.Where(user => user != null && user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
+            int? targetUserID = users.Where(user => user != null && user.Login != null && user.Login.Equals(targetUserLogin, StringComparison.InvariantCultureIgnoreCase)).Select(user => (int?)user.UserID).FirstOrDefault();
             // Only a login that was found reaches the update; an unknown one falls through to the
             // skip message.
             if (targetUserID != default)

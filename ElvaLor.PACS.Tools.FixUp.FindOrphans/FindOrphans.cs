@@ -100,7 +100,7 @@ namespace ElvaLor.PACS.Tools.FixUp.FindOrphans
                     // FILETIME splits the creation time into two 32-bit halves; high * 2^32 + low
                     // gives 100-ns ticks since 1601 UTC, the same scale ToFileTime produces, so
                     // files created after the run started are never considered.
-                    if ((long)(data.ftCreationTime.dwLowDateTime + data.ftCreationTime.dwHighDateTime * 0x100000000) < mCreationTime)
+                    if (data.ftCreationTime.dwLowDateTime + data.ftCreationTime.dwHighDateTime * 0x100000000 < mCreationTime)
                     {
                         files.Add(data.cFileName);
                     }
